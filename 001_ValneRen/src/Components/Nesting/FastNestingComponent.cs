@@ -218,7 +218,7 @@ public class FastNestingComponent : GH_Component
 
         // The bin is the sheet shrunk by the clearance on every side, so packed positions are
         // relative to the inner corner; e.g. 1820 x 910 with clearance 5 packs into 1810 x 900.
-        var bin = new RectBin(id: 0, width: binWidth - 2.0 * sheetClearance, height: binHeight - 2.0 * sheetClearance);
+        var bin = new RectBin(0, binWidth - 2.0 * sheetClearance, binHeight - 2.0 * sheetClearance);
 
         var parts = new List<RectPart>();
         // The part id is the index into alignedBreps and overdetPartCurves, which stay aligned
@@ -230,12 +230,12 @@ public class FastNestingComponent : GH_Component
             if (overdetCurve == null)
                 continue;
 
-            parts.Add(new RectPart(id: i, polyline: overdetCurve, subId: 0));
+            parts.Add(new RectPart(i, overdetCurve, 0));
         }
 
         var bins = new List<RectBin> { bin };
 
-        var packer = new RectPacker(bins, parts, allowRotation: rotateParts);
+        var packer = new RectPacker(bins, parts, rotateParts);
         var placementResult = packer.Run();
 
         var placements = placementResult.placements;
@@ -262,7 +262,7 @@ public class FastNestingComponent : GH_Component
                         var curve = NestingUtility.OffsetCurve(NestingUtility.ConvertBrepToCurve(subBreps[j]), spacing);
                         // Divided pieces keep the parent's part id and differ only by subId, so
                         // they share the parent's output path and result tree entries.
-                        dividedParts.Add(new RectPart(id: part, polyline: curve, subId: j + 1));
+                        dividedParts.Add(new RectPart(part, curve, j + 1));
                         // The same key can only come back if a part appears twice in the unplaced
                         // list; the later brep then overwrites the earlier one.
                         if (subDividedParts.ContainsKey(id))
@@ -277,7 +277,7 @@ public class FastNestingComponent : GH_Component
                     {
                         var id = part + "-" + (j + 1);
                         var curve = NestingUtility.ConvertBrepToCurve(subBreps[j]);
-                        dividedParts.Add(new RectPart(id: part, polyline: curve, subId: j + 1));
+                        dividedParts.Add(new RectPart(part, curve, j + 1));
                         if (subDividedParts.ContainsKey(id))
                             subDividedParts[id] = subBreps[j];
                         else
@@ -288,7 +288,7 @@ public class FastNestingComponent : GH_Component
             }
 
             // Re pack
-            var dividedPacker = new RectPacker(bins, dividedParts, allowRotation: rotateParts);
+            var dividedPacker = new RectPacker(bins, dividedParts, rotateParts);
             var subPlacementResult = dividedPacker.Run();
             var subPlacements = subPlacementResult.placements;
             placements.AddRange(subPlacements);

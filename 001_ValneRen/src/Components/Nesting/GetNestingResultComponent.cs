@@ -33,7 +33,7 @@ namespace ValneRen.Components.Nesting
         {
             string _Status = "";
             string _Path = "path";
-            string _Url = "https://storage.nesting.example";
+            string _Url = Environment.GetEnvironmentVariable("NESTING_STORAGE_URL") ?? "https://storage.nesting.example";
             string _endPoint = "nesting";
             string _response = "";
             bool _Get = false;

@@ -126,7 +126,7 @@ namespace ValneRen.Components.Nesting
                 if (bottomBrep == null) return null;
 
                 // Retrieve the curve from the bottom Brep
-                List<Curve> curves = BrepAlignment.GetCurvesFromBrep(bottomBrep, includeHoles: false, closeTopSrf: true);
+                List<Curve> curves = BrepAlignment.GetCurvesFromBrep(bottomBrep, false, true);
                 if (curves.Count == 0) return null;
 
                 // Only the first outline curve is used.

@@ -329,7 +329,7 @@ public class ShowNestingResultComponent : GH_Component
                                 Brep? brepFace = BrepAlignment.GetBottomSurface(part);
                                 if (brepFace != null)
                                 {
-                                    var curves = BrepAlignment.GetCurvesFromBrep(brepFace, false);
+                                    var curves = BrepAlignment.GetCurvesFromBrep(brepFace, false, true);
                                     // The label sits at the centroid of the first curve of the
                                     // bottom face.
                                     var amp = AreaMassProperties.Compute(curves[0]);

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Rhino.Geometry;
-using Rhino.Input.Custom;
 using System;
 using System.Collections.Generic;
 

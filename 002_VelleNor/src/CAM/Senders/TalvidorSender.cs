@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using VelleNor.CAM.Models;
 using Newtonsoft.Json;
 using Rhino.Geometry;
-using Rhino.Input;
 
 namespace VelleNor.CAM.Senders
 {

@@ -1,0 +1,71 @@
+// Stand-in for Grasshopper SDK: IGH_Goo and GH_Goo<T> (the wrappers values travel in).
+namespace Grasshopper.Kernel.Types
+{
+    /// <summary>A value wrapped for a parameter.</summary>
+    public interface IGH_Goo
+    {
+        bool IsValid { get; }
+        string TypeName { get; }
+        string TypeDescription { get; }
+        IGH_Goo Duplicate();
+        bool CastFrom(object source);
+        bool CastTo<Q>(ref Q target);
+    }
+
+    /// <summary>Host side: the wrapped value, whatever T is.</summary>
+    internal interface IBoxedGoo
+    {
+        object BoxedValue { get; }
+    }
+
+    /// <summary>Goo holding one value of type T.</summary>
+    public abstract class GH_Goo<T> : IGH_Goo, IBoxedGoo
+    {
+        protected GH_Goo()
+        {
+        }
+
+        protected GH_Goo(T internal_data)
+        {
+            Value = internal_data;
+        }
+
+        protected GH_Goo(GH_Goo<T> other)
+        {
+            if (other != null) Value = other.Value;
+        }
+
+        public virtual T Value { get; set; }
+
+        public abstract bool IsValid { get; }
+        public abstract string TypeName { get; }
+        public abstract string TypeDescription { get; }
+        public abstract IGH_Goo Duplicate();
+
+        /// <summary>Takes a value of type T by reference; anything else is refused.</summary>
+        public virtual bool CastFrom(object source)
+        {
+            if (source is T value)
+            {
+                Value = value;
+                return true;
+            }
+            return false;
+        }
+
+        /// <summary>Gives Value when it is a Q; anything else is refused.</summary>
+        public virtual bool CastTo<Q>(ref Q target)
+        {
+            if (Value is Q value)
+            {
+                target = value;
+                return true;
+            }
+            return false;
+        }
+
+        public abstract override string ToString();
+
+        object IBoxedGoo.BoxedValue => Value;
+    }
+}

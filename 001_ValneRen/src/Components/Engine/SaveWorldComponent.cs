@@ -58,7 +58,8 @@ namespace ValneRen.Components.Engine
             if ( !button ) return;
             var op = new WorldOperator();
 
-            foreach (var brep in breps)
+            // Copies: the board is laid flat in place below, and the input Breps must stay where they are.
+            foreach (var brep in breps.Select(b => b?.DuplicateBrep()))
             {
                 // Null items in the list are skipped so one bad input does not stop the rest from
                 // being exported.

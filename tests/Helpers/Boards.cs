@@ -13,15 +13,17 @@ namespace ValneRen.Tests.Helpers
 
     /// <summary>
     /// Builds boards as a model would: closed planar outlines wound outward, CreatePlanarBreps,
-    /// then JoinBreps. Through holes and pockets (open at the top, floor at `depth` below it).
+    /// then JoinBreps. Through holes and pockets (open at the top, floor at `depth` below it);
+    /// islands stand on the floor of the pocket around them, up to the top.
     /// </summary>
     public static class Boards
     {
-        public static Brep Board(double w, double d, double t, Rect[] holes = null, (Rect rect, double depth)[] pockets = null, double x = 0, double y = 0)
+        public static Brep Board(double w, double d, double t, Rect[] holes = null, (Rect rect, double depth)[] pockets = null, double x = 0, double y = 0, Rect[] islands = null)
         {
-            // Holes and pockets are given relative to the board's corner.
+            // Holes, pockets and islands are given relative to the board's corner.
             holes = (holes ?? new Rect[0]).Select(h => new Rect(h.X + x, h.Y + y, h.W, h.D)).ToArray();
             pockets = (pockets ?? new (Rect, double)[0]).Select(p => (new Rect(p.rect.X + x, p.rect.Y + y, p.rect.W, p.rect.D), p.depth)).ToArray();
+            islands = (islands ?? new Rect[0]).Select(i => new Rect(i.X + x, i.Y + y, i.W, i.D)).ToArray();
             var outer = new Rect(x, y, w, d);
             var faces = new List<Brep>();
             void Add(params Curve[] loops) => faces.AddRange(Brep.CreatePlanarBreps(loops, 0.01));
@@ -33,8 +35,14 @@ namespace ValneRen.Tests.Helpers
                 foreach (var side in Sides(hole, 0, t, inward: true)) Add(side);
             foreach (var (rect, depth) in pockets)
             {
+                var inside = islands.Where(i => i.X >= rect.X && i.Y >= rect.Y && i.X + i.W <= rect.X + rect.W && i.Y + i.D <= rect.Y + rect.D).ToArray();
                 foreach (var side in Sides(rect, t - depth, t, inward: true)) Add(side);
-                Add(Loop(rect, t - depth, down: false));
+                Add(new[] { Loop(rect, t - depth, down: false) }.Concat(inside.Select(i => Loop(i, t - depth, down: false))).ToArray());
+                foreach (var island in inside)
+                {
+                    foreach (var side in Sides(island, t - depth, t, inward: false)) Add(side);
+                    Add(Loop(island, t, down: false));
+                }
             }
             return Brep.JoinBreps(faces, 0.01)[0];
         }

@@ -161,6 +161,13 @@ namespace ValneRen.Tests
             Assert.Empty(empty.RuntimeMessages(GH_RuntimeMessageLevel.Warning));
             Assert.Empty(empty.Output("Status"));
             Assert.Empty(empty.Output("NestingResult"));
+
+            // A storage that can't be reached gives its warning and leaves both outputs unset.
+            Environment.SetEnvironmentVariable("NESTING_STORAGE_URL", "http://127.0.0.1:" + FreePort());
+            var unreachable = Get("{\"path\":\"x\"}");
+            Assert.NotEmpty(unreachable.RuntimeMessages(GH_RuntimeMessageLevel.Warning).Single());
+            Assert.Empty(unreachable.Output("Status"));
+            Assert.Empty(unreachable.Output("NestingResult"));
         }
 
         [Fact]

@@ -50,12 +50,11 @@ namespace VelleNor.Engine
             // fails they are both zero, and the parallel test below then passes.
             Box boundingBox = BrepAlignment.GetBoundingBox(brep, out dirX, out dirY);
             // If the box is longer in X than in Y, the short side is taken as the reference. dirY
-            // is then rebuilt as dirX turned 90° about world Z, so the pair stays perpendicular.
+            // is then the old dirX reversed (the new dirX turned 90° about the face normal), so the
+            // pair stays perpendicular, in the face's plane and with the same normal.
             if(boundingBox.X > boundingBox.Y)
             {
-                dirX = dirY;
-                dirY = new Vector3d(dirX);
-                dirY.Rotate( 0.5 * Math.PI , Vector3d.ZAxis);
+                (dirX, dirY) = (dirY, -dirX);
             }
 
             // Create plane for brep orientation

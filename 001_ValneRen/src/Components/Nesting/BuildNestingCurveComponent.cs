@@ -256,9 +256,8 @@ namespace ValneRen.Components.Nesting
             return polylineCurve;
         }
         /// <summary>
-        /// Returns the axis-aligned XY rectangle, with each corner at Z = 0 except the first, which
-        /// keeps the minimum Z; for min (0,0,5) and max (10,4,5) the corners are (0,0,5), (10,0,0),
-        /// (10,4,0) and (0,4,0).
+        /// Returns the axis-aligned XY rectangle with every corner at Z = 0; for min (0,0,5) and max
+        /// (10,4,5) the corners are (0,0,0), (10,0,0), (10,4,0) and (0,4,0).
         /// </summary>
         private Curve GetBBoxCurve(Curve curve)
         {
@@ -268,7 +267,7 @@ namespace ValneRen.Components.Nesting
 
             Point3d[] rectPoint = new Point3d[4]
             {
-            _min,
+            new Point3d(_min.X, _min.Y, 0),
             new Point3d(_max.X, _min.Y, 0),
             new Point3d(_max.X, _max.Y, 0),
             new Point3d(_min.X, _max.Y, 0)

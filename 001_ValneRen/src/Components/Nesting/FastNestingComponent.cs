@@ -407,9 +407,10 @@ public class FastNestingComponent : GH_Component
 
             sheetNos.Add(sheetNo);
 
-            // Half the screw allowance (6.5) is passed as the screw inset from the sheet edge.
+            // Half the screw allowance (6.5) is passed as the screw inset from the sheet edge. The
+            // points are built from the origin: screws, like element paths, are sheet-local.
             var screw = new Screw(NestingUtility
-                .CreateScrewPoints(placedLocation, screwAllowance / 2, binWidth2 + 2.0 * sheetClearance, binHeight2 + 2.0 * sheetClearance)
+                .CreateScrewPoints(Point3d.Origin, screwAllowance / 2, binWidth2 + 2.0 * sheetClearance, binHeight2 + 2.0 * sheetClearance)
                 .Select(s => new Coord2d(s.X, s.Y)).ToList());
 
             var sheet = new Sheet(pair.Key, rectCurve.ToNurbsCurve());

@@ -75,20 +75,29 @@ namespace Rhino.Geometry
         private readonly List<bool> _shared = new List<bool>();
         private readonly List<SegmentKind> _kinds = new List<SegmentKind>();
 
+        /// <summary>An empty polycurve; segments are added with Append.</summary>
+        public PolyCurve() : base()
+        {
+        }
+
         /// <summary>Concatenates the segments (a segment's first point is not repeated when it is the previous end).</summary>
         internal PolyCurve(IEnumerable<Curve> segments) : base()
         {
             if (segments == null) return;
-            foreach (var s in segments)
-            {
-                if (s == null || s.Vertices.Count == 0) continue;
-                var pts = s.Vertices;
-                bool shared = Vertices.Count > 0 && Vertices[Vertices.Count - 1].DistanceTo(pts[0]) <= CoincidenceTolerance;
-                _starts.Add(shared ? Vertices.Count - 1 : Vertices.Count);
-                _shared.Add(shared);
-                for (int i = shared ? 1 : 0; i < pts.Count; i++) Vertices.Add(pts[i]);
-                _kinds.Add(s is NurbsCurve ? SegmentKind.Nurbs : s is LineCurve ? SegmentKind.Line : SegmentKind.Polyline);
-            }
+            foreach (var s in segments) Append(s);
+        }
+
+        /// <summary>Adds a copy of the curve as the last segment; false for a null or empty curve.</summary>
+        public bool Append(Curve curve)
+        {
+            if (curve == null || curve.Vertices.Count == 0) return false;
+            var pts = curve.Vertices;
+            bool shared = Vertices.Count > 0 && Vertices[Vertices.Count - 1].DistanceTo(pts[0]) <= CoincidenceTolerance;
+            _starts.Add(shared ? Vertices.Count - 1 : Vertices.Count);
+            _shared.Add(shared);
+            for (int i = shared ? 1 : 0; i < pts.Count; i++) Vertices.Add(pts[i]);
+            _kinds.Add(curve is NurbsCurve ? SegmentKind.Nurbs : curve is LineCurve ? SegmentKind.Line : SegmentKind.Polyline);
+            return true;
         }
 
         private PolyCurve(PolyCurve other) : base(other.Vertices)

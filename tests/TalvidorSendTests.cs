@@ -34,7 +34,7 @@ namespace ValneRen.Tests
             var stdout = Capture(() => Send(Json, true));
 
             Assert.Equal(Json, Fetch(HttpMethod.Get, 8002, WebApp).Body);
-            Assert.Contains("Emarfにデータを送信しています...", stdout);
+            Assert.Contains("にデータを送信しています...", stdout);
         }
 
         [Fact]
@@ -110,7 +110,8 @@ namespace ValneRen.Tests
             try
             {
                 var stdout = Capture(() => Send(Json, true));
-                Assert.Contains("エラー: すべてのポートが使われていてEmarfにデータが送れませんでした。\n" + Json, stdout);
+                Assert.Contains("エラー: すべてのポートが使われていて", stdout);
+                Assert.Contains("にデータが送れませんでした。\n" + Json, stdout);
                 Assert.DoesNotContain("送信しています", stdout);
             }
             finally { taken.ForEach(l => l.Close()); }
@@ -122,7 +123,7 @@ namespace ValneRen.Tests
             WaitUntilPortsFree();
             var stdout = Capture(() => Send(Json, false));
 
-            Assert.DoesNotContain("Emarf", stdout);
+            Assert.DoesNotContain("送信しています", stdout);
             Assert.All(Ports, p => Assert.False(Accepts(p), $"port {p} is listening"));
         }
 

@@ -7,6 +7,7 @@ using Rhino.Geometry;
 using ValneRen.Tests.Helpers;
 using VelleNor.CAM.Models;
 using Xunit;
+using static ValneRen.Tests.Helpers.Host;
 using static ValneRen.Tests.Helpers.Nest;
 
 namespace ValneRen.Tests

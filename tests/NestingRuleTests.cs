@@ -8,6 +8,7 @@ using ValneRen.RectPack;
 using ValneRen.Tests.Helpers;
 using VelleNor.Engine;
 using Xunit;
+using static ValneRen.Tests.Helpers.Host;
 using static ValneRen.Tests.Helpers.Nest;
 
 namespace ValneRen.Tests

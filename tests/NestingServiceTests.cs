@@ -4,7 +4,6 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using Grasshopper;
 using Grasshopper.Kernel;
 using NestingService;
 using Newtonsoft.Json.Linq;
@@ -15,8 +14,6 @@ namespace ValneRen.Tests
 {
     public class NestingServiceTests : IDisposable
     {
-        static NestingServiceTests() => Instances.LoadPlugin(typeof(ValneRen.ValneRenInfo).Assembly);
-
         private readonly NestingServer _server = new NestingServer(FreePort());
 
         public NestingServiceTests()
@@ -42,7 +39,7 @@ namespace ValneRen.Tests
 
         private static GH_Component Make(string name, params (string input, object value)[] inputs)
         {
-            var c = Instances.CreateComponent(name);
+            var c = Host.Create(name);
             foreach (var (input, value) in inputs) c.SetInput(input, value);
             return c;
         }

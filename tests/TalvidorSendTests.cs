@@ -12,6 +12,7 @@ using System.Text;
 using System.Threading;
 using Rhino.Geometry;
 using ValneRen.Components.CAM;
+using ValneRen.Tests.Helpers;
 using VelleNor.CAM.Main;
 using VelleNor.CAM.Models;
 using VelleNor.CAM.Senders;
@@ -43,7 +44,7 @@ namespace ValneRen.Tests
             WaitUntilPortsFree();
             var collection = new SheetCollection(new List<Bin> { new Bin(1820, 910, 1000) },
                 new MillingConfig(1, 100, 3000, 1000, 18000, 5), 18, new Finish(true, true));
-            Assert.True(collection.AddSheet(MakeSheet(0, Board(600, 400, 18))));
+            Assert.True(collection.AddSheet(MakeSheet(0, Boards.Board(600, 400, 18))));
             var expected = new PathJsonSerializer().Serialize(collection.CreatePath());
 
             new TalvidorSend(collection, new PathJsonSerializer(), new TalvidorSender()).Send();
@@ -218,22 +219,6 @@ namespace ValneRen.Tests
             element.Solve();
             sheet.Solve();
             return Assert.IsType<Sheet>(Assert.Single(sheet.Output("Sheet")));
-        }
-
-        /// <summary>A closed board on XY at the origin, each face's outline counter-clockwise seen from outside.</summary>
-        private static Brep Board(double w, double d, double t)
-        {
-            var outlines = new[]
-            {
-                new[] { new Point3d(0, 0, 0), new Point3d(0, d, 0), new Point3d(w, d, 0), new Point3d(w, 0, 0) },
-                new[] { new Point3d(0, 0, t), new Point3d(w, 0, t), new Point3d(w, d, t), new Point3d(0, d, t) },
-                new[] { new Point3d(0, 0, 0), new Point3d(w, 0, 0), new Point3d(w, 0, t), new Point3d(0, 0, t) },
-                new[] { new Point3d(0, d, 0), new Point3d(0, d, t), new Point3d(w, d, t), new Point3d(w, d, 0) },
-                new[] { new Point3d(0, 0, 0), new Point3d(0, 0, t), new Point3d(0, d, t), new Point3d(0, d, 0) },
-                new[] { new Point3d(w, 0, 0), new Point3d(w, d, 0), new Point3d(w, d, t), new Point3d(w, 0, t) },
-            };
-            var faces = outlines.SelectMany(o => Brep.CreatePlanarBreps(new PolylineCurve(o.Concat(new[] { o[0] })), 0.01)).ToList();
-            return Brep.JoinBreps(faces, 0.01)[0];
         }
     }
 }

@@ -1,22 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Grasshopper;
-using Grasshopper.Kernel;
 using Rhino.Geometry;
 
 namespace ValneRen.Tests.Helpers
 {
-    /// <summary>Host and geometry helpers shared by the nesting tests.</summary>
+    /// <summary>Geometry helpers shared by the nesting tests.</summary>
     public static class Nest
     {
-        static Nest() { Instances.LoadPlugin(typeof(ValneRenInfo).Assembly); }
-
-        public static GH_Component Create(string name) => Instances.CreateComponent(name);
-
-        public static IList<string> Errors(GH_Component c) => c.RuntimeMessages(GH_RuntimeMessageLevel.Error);
-        public static IList<string> Warnings(GH_Component c) => c.RuntimeMessages(GH_RuntimeMessageLevel.Warning);
-
         /// <summary>Moves a flat board so its XY plane becomes one tilted by tilt° about its X axis, turned spin° about Z, at the point.</summary>
         public static Brep Tilt(Brep b, double tilt, double spin, Point3d at)
         {

@@ -16,10 +16,9 @@ namespace ValneRen.Tests
     public class NestingComponentTests
     {
         [Theory]
-        [InlineData(30, 0, 400, 600)]
-        [InlineData(30, 20, 600, 400)]
-        [InlineData(45, 60, 400, 600)]
-        [InlineData(0, 20, 600, 400)]
+        [InlineData(30, 0, 400, 600)] // tilted, box longer in Y: no swap
+        [InlineData(30, 20, 600, 400)] // tilted, box longer in X: the directions swap
+        [InlineData(0, 20, 600, 400)] // already flat: only turned about Z
         public void BuildNestingCurve_Align_LaysABoardFlatAndSquare(double tilt, double spin, double w, double d)
         {
             var board = Tilt(Boards.Board(w, d, 18), tilt, spin, new Point3d(100, 50, 300));

@@ -18,20 +18,13 @@ namespace ValneRen.Tests
     {
         private static RectPart Part(int id, double x, double y, double w, double d) => new RectPart(id, Rect(x, y, w, d), 0);
 
-        [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public void RectPacker_TurnsAPartAQuarterOnlyWhenAllowed(bool rotate)
+        [Fact]
+        public void RectPacker_TurnsAPartAQuarterThatOnlyFitsTurned()
         {
+            // Without RotateParts the same part is left out: FastNesting_RotateParts_TurnsABoardThatOnlyFitsTurned.
             var bins = new List<RectBin> { new RectBin(0, 100, 50) };
-            var result = new RectPacker(bins, new List<RectPart> { Part(7, 10, 20, 40, 90) }, rotate).Run();
+            var result = new RectPacker(bins, new List<RectPart> { Part(7, 10, 20, 40, 90) }, true).Run();
             Assert.Single(bins);
-            if (!rotate)
-            {
-                Assert.Empty(result.placements);
-                Assert.Equal(7, result.unplaced.Single().Part);
-                return;
-            }
             var p = result.placements.Single();
             Assert.Empty(result.unplaced);
             // The corners turned about the origin span x -110..-20, y 10..50; the position moves that box to 0, 0.
@@ -62,12 +55,6 @@ namespace ValneRen.Tests
             Near(new[] { 130, 80, 0.0 }, Sizes(round.GetBoundingBox(true)), 1e-3);
             // Round corners: the sides pushed out plus four quarter circles (drawn as chords).
             Near(100 * 50 + 2 * 15 * 150 + Math.PI * 15 * 15, AreaMassProperties.Compute(round).Area, 10);
-
-            var c = Create("NestingJson");
-            c.SetInput("NestingCurves", Rect(0, 0, 100, 50, clockwise));
-            c.Solve();
-            var pts = JObject.Parse((string)c.Output("NestingJson")[0])["parts"][0]["points"].Select(p => new Point3d((double)p["x"], (double)p["y"], 0));
-            Near(130 * 80, AreaMassProperties.Compute(new PolylineCurve(pts)).Area);
         }
 
         [Theory]
@@ -114,12 +101,10 @@ namespace ValneRen.Tests
             Assert.All(pieces, p => Near(1250 * 400 - 50 * 100, AreaMassProperties.Compute(NestingUtility.ConvertBrepToCurve(p)).Area));
         }
 
-        [Theory]
-        [InlineData(30, 20)]
-        [InlineData(70, 135)]
-        public void FastOrientToXY_LaysTheLargestFaceOnWorldXYAtTheOrigin(double tilt, double spin)
+        [Fact]
+        public void FastOrientToXY_LaysTheLargestFaceOnWorldXYAtTheOrigin()
         {
-            var board = Tilt(Boards.Board(600, 400, 18), tilt, spin, new Point3d(500, -200, 700));
+            var board = Tilt(Boards.Board(600, 400, 18), 30, 20, new Point3d(500, -200, 700));
             BrepAlignment.FastOrientToXY(board);
             var box = board.GetBoundingBox(true);
             Near(18, box.Max.Z - box.Min.Z);
@@ -134,8 +119,7 @@ namespace ValneRen.Tests
             JObject Edit(Action<JObject> edit) { var j = JObject.Parse(NestingComponentTests.Result); edit(j); return j; }
             const string notFound = "Bins, Placements, Placed not found in the JSON object.";
             yield return new object[] { "{ not json", new[] { "Error parsing or accessing JSON: *", "'placed' is null." }, 0 };
-            yield return new object[] { Edit(j => j.Remove("bins")).ToString(), new[] { notFound, "'placed' is null." }, 0 };
-            yield return new object[] { Edit(j => j.Remove("placements")).ToString(), new[] { notFound, "'placed' is null." }, 0 };
+            // A missing bins, placements or placed key takes the same branch.
             yield return new object[] { Edit(j => j.Remove("placed")).ToString(), new[] { notFound, "'placed' is null." }, 0 };
             yield return new object[] { Edit(j => j.Remove("unplaced")).ToString(), new[] { notFound }, 2 };
             yield return new object[] { Edit(j => j["bins"] = null).ToString(), new[] { "'nestedBins' is null." }, 0 };

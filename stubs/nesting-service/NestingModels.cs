@@ -30,11 +30,8 @@ namespace NestingService
 
     public sealed class NestingRequestConfig
     {
-        [JsonProperty("generations")] public int Generations { get; set; }
-        [JsonProperty("population")] public int Population { get; set; }
+        // generations, population, spacing and rectpack are accepted and not used.
         [JsonProperty("rotationSteps")] public int RotationSteps { get; set; } = 1;
-        [JsonProperty("spacing")] public double Spacing { get; set; }
-        [JsonProperty("rectpack")] public int RectPack { get; set; }
     }
 
     public sealed class NestingRequest

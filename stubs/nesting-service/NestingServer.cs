@@ -22,13 +22,10 @@ namespace NestingService
 
         public NestingServer(int port)
         {
-            if (port <= 0 || port > 65535) throw new ArgumentOutOfRangeException(nameof(port));
-            Port = port;
             BaseUrl = "http://127.0.0.1:" + port;
             _listener.Prefixes.Add(BaseUrl + "/");
         }
 
-        public int Port { get; }
         public string BaseUrl { get; }
 
         public void Start()
@@ -106,10 +103,7 @@ namespace NestingService
             request = null;
             try
             {
-                var token = JToken.Parse(body);
-                // Tolerate a request whose JSON text was itself sent as a JSON string.
-                if (token.Type == JTokenType.String) token = JToken.Parse((string)token);
-                if (!(token is JObject obj)) return "body must be a JSON object";
+                if (!(JToken.Parse(body) is JObject obj)) return "body must be a JSON object";
                 request = obj.ToObject<NestingRequest>();
             }
             catch (JsonException e) { return "bad JSON: " + e.Message; }

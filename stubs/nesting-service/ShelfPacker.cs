@@ -46,16 +46,11 @@ namespace NestingService
             public List<Point2> Turned;
         }
 
-        /// <summary>Turns the points about the origin (counter-clockwise, radians).</summary>
-        public static List<Point2> Rotate(IEnumerable<Point2> pts, double angle)
-        {
-            double c = Math.Cos(angle), s = Math.Sin(angle);
-            return pts.Select(p => new Point2(p.X * c - p.Y * s, p.X * s + p.Y * c)).ToList();
-        }
-
+        /// <summary>The points turned about the origin (counter-clockwise, radians) and their box.</summary>
         private static Candidate MakeCandidate(List<Point2> pts, double angle)
         {
-            var t = angle == 0 ? pts.Select(p => new Point2(p.X, p.Y)).ToList() : Rotate(pts, angle);
+            double cos = Math.Cos(angle), sin = Math.Sin(angle);
+            var t = pts.Select(p => new Point2(p.X * cos - p.Y * sin, p.X * sin + p.Y * cos)).ToList();
             double minX = t.Min(p => p.X), minY = t.Min(p => p.Y);
             return new Candidate
             {
@@ -73,10 +68,7 @@ namespace NestingService
             // Unrotated first, then the other multiples of 360/steps degrees.
             var angles = Enumerable.Range(0, steps).Select(k => 2 * Math.PI * k / steps).ToList();
 
-            var parts = req.Parts
-                .Where(p => p != null)
-                .Select(p => new { Part = p, Pts = (p.Points ?? new List<Point2>()).Where(q => q != null).ToList() })
-                .ToList();
+            var parts = req.Parts.Select(p => new { Part = p, Pts = p.Points ?? new List<Point2>() }).ToList();
 
             var ordered = parts
                 .Where(p => p.Pts.Count > 0)
@@ -91,8 +83,11 @@ namespace NestingService
 
             foreach (var item in ordered)
             {
+                // The open bins first, then a new one: the request's bins in order, the last one repeated.
+                var tmpl = req.Bins[Math.Min(bins.Count, req.Bins.Count - 1)];
+                var fresh = new OpenBin { Spec = new BinSpec { Id = bins.Count, Width = tmpl.Width, Height = tmpl.Height } };
                 OpenBin target = null; Candidate chosen = null; double x = 0, y = 0;
-                foreach (var b in bins)
+                foreach (var b in bins.Append(fresh))
                 {
                     foreach (var c in item.Cands)
                         if (b.TryPlace(c.Width, c.Height, out x, out y)) { target = b; chosen = c; break; }
@@ -100,18 +95,10 @@ namespace NestingService
                 }
                 if (target == null)
                 {
-                    // Next bin uses the request's bins in order, the last one repeated.
-                    var tmpl = req.Bins[Math.Min(bins.Count, req.Bins.Count - 1)];
-                    var nb = new OpenBin { Spec = new BinSpec { Id = bins.Count, Width = tmpl.Width, Height = tmpl.Height } };
-                    foreach (var c in item.Cands)
-                        if (nb.TryPlace(c.Width, c.Height, out x, out y)) { target = nb; chosen = c; break; }
-                    if (target == null)
-                    {
-                        result.Unplaced.Add(new PartOutline { Id = item.Part.Id, Points = item.Part.Points.Where(q => q != null).ToList() });
-                        continue;
-                    }
-                    bins.Add(nb);
+                    result.Unplaced.Add(new PartOutline { Id = item.Part.Id, Points = item.Part.Points });
+                    continue;
                 }
+                if (target == fresh) bins.Add(fresh);
 
                 var pos = new Point2(x - chosen.MinX, y - chosen.MinY);
                 result.Placements.Add(new Placement { Bin = target.Spec.Id, Part = item.Part.Id, Position = pos, Rotation = chosen.Angle });

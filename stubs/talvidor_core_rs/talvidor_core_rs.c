@@ -33,13 +33,8 @@
 #include <stdlib.h>
 #include <string.h>
 
-#if defined(_WIN32)
-#define TALVIDOR_EXPORT __declspec(dllexport)
-#define TALVIDOR_CDECL __cdecl
-#else
 #define TALVIDOR_EXPORT __attribute__((visibility("default")))
 #define TALVIDOR_CDECL
-#endif
 
 /* ---- Structs exchanged with C# (LayoutKind.Sequential, default packing) ---- */
 
@@ -72,8 +67,6 @@ typedef struct Polyline2dHandle {
 
 /* ---- World ---- */
 
-enum { ENTITY_NONE = 0, ENTITY_PANEL = 1, ENTITY_POLYLINE = 2 };
-
 enum LineType { LINE_NOBODY = 0, LINE_OUTER, LINE_HOLE, LINE_POCKET };
 
 typedef struct Registration {
@@ -100,15 +93,8 @@ typedef struct Polyline {
     uint8_t closed;
 } Polyline;
 
-typedef struct Entity {
-    int kind;
-    size_t index; /* into panels or polylines */
-} Entity;
-
 typedef struct World {
-    Entity *entities; /* indexed by id; entities[0] unused */
-    size_t entity_count; /* next id == entity_count (starts at 1) */
-    size_t entity_cap;
+    uint32_t next_id; /* panels and polylines share one id space, from 1 */
     Panel *panels;
     size_t panel_count;
     size_t panel_cap;
@@ -129,30 +115,18 @@ static int grow(void **ptr, size_t *cap, size_t need, size_t elem)
     return 1;
 }
 
-/* Reserves a new id for an entity of the given kind; 0 on failure. */
-static uint32_t new_entity(World *w, int kind, size_t index)
-{
-    if (w->entity_count >= UINT32_MAX) return 0;
-    if (!grow((void **)&w->entities, &w->entity_cap, w->entity_count + 1, sizeof(Entity))) return 0;
-    uint32_t id = (uint32_t)w->entity_count;
-    w->entities[id].kind = kind;
-    w->entities[id].index = index;
-    w->entity_count++;
-    return id;
-}
-
 static Panel *find_panel(World *w, uint32_t id)
 {
-    if (!w || id == 0 || id >= w->entity_count) return NULL;
-    if (w->entities[id].kind != ENTITY_PANEL) return NULL;
-    return &w->panels[w->entities[id].index];
+    for (size_t i = 0; w && i < w->panel_count; i++)
+        if (w->panels[i].id == id) return &w->panels[i];
+    return NULL;
 }
 
 static Polyline *find_polyline(World *w, uint32_t id)
 {
-    if (!w || id == 0 || id >= w->entity_count) return NULL;
-    if (w->entities[id].kind != ENTITY_POLYLINE) return NULL;
-    return &w->polylines[w->entities[id].index];
+    for (size_t i = 0; w && i < w->polyline_count; i++)
+        if (w->polylines[i].id == id) return &w->polylines[i];
+    return NULL;
 }
 
 static Registration *find_registration(World *w, uint32_t panel_id, uint32_t polyline_id)
@@ -169,14 +143,7 @@ static Registration *find_registration(World *w, uint32_t panel_id, uint32_t pol
 TALVIDOR_EXPORT void *TALVIDOR_CDECL WorldOperator_New(void)
 {
     World *w = (World *)calloc(1, sizeof(World));
-    if (!w) return NULL;
-    if (!grow((void **)&w->entities, &w->entity_cap, 1, sizeof(Entity))) {
-        free(w);
-        return NULL;
-    }
-    w->entities[0].kind = ENTITY_NONE; /* id 0 is never handed out */
-    w->entities[0].index = 0;
-    w->entity_count = 1;
+    if (w) w->next_id = 1; /* id 0 is never handed out */
     return w;
 }
 
@@ -188,7 +155,6 @@ TALVIDOR_EXPORT void TALVIDOR_CDECL WorldOperator_Delete(void *ptr)
     for (size_t i = 0; i < w->polyline_count; i++) free(w->polylines[i].xy);
     free(w->panels);
     free(w->polylines);
-    free(w->entities);
     free(w);
 }
 
@@ -203,7 +169,6 @@ WorldOperator_CratePolyline2d(void *ptr, const double *points, size_t length)
     size_t count = points ? length / 2 : 0;
     double *xy = NULL;
     if (count > 0) {
-        if (count > SIZE_MAX / (2 * sizeof(double))) return h;
         xy = (double *)malloc(count * 2 * sizeof(double));
         if (!xy) return h;
         memcpy(xy, points, count * 2 * sizeof(double));
@@ -212,11 +177,7 @@ WorldOperator_CratePolyline2d(void *ptr, const double *points, size_t length)
         free(xy);
         return h;
     }
-    uint32_t id = new_entity(w, ENTITY_POLYLINE, w->polyline_count);
-    if (id == 0) {
-        free(xy);
-        return h;
-    }
+    uint32_t id = w->next_id++;
     Polyline *pl = &w->polylines[w->polyline_count++];
     pl->id = id;
     pl->xy = xy;
@@ -238,8 +199,7 @@ TALVIDOR_EXPORT PanelHandle TALVIDOR_CDECL WorldOperator_CreatePanel(void *ptr, 
     World *w = (World *)ptr;
     if (!w) return h;
     if (!grow((void **)&w->panels, &w->panel_cap, w->panel_count + 1, sizeof(Panel))) return h;
-    uint32_t id = new_entity(w, ENTITY_PANEL, w->panel_count);
-    if (id == 0) return h;
+    uint32_t id = w->next_id++;
     Panel *p = &w->panels[w->panel_count++];
     memset(p, 0, sizeof *p);
     p->id = id;
@@ -357,7 +317,6 @@ WorldOperator_SetVisibleForPolylinesInPanel(void *ptr, uint32_t panel_entity_id,
  * failure or an embedded NUL. Lone surrogates become U+FFFD. */
 static char *utf16_to_utf8(const uint16_t *s, size_t n)
 {
-    if (n > (SIZE_MAX - 1) / 3) return NULL;
     char *out = (char *)malloc(n * 3 + 1);
     if (!out) return NULL;
     size_t o = 0;
@@ -406,9 +365,6 @@ static void write_number(FILE *f, double v)
         snprintf(buf, sizeof buf, "%.*g", prec, v);
         if (prec == 17 || strtod(buf, NULL) == v) break;
     }
-    /* Guard against a locale whose decimal separator is a comma. */
-    for (char *c = buf; *c; c++)
-        if (*c == ',') *c = '.';
     fputs(buf, f);
 }
 

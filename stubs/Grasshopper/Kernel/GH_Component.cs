@@ -51,121 +51,101 @@ namespace Grasshopper.Kernel
 
         // ---------------- param managers ----------------
 
-        /// <summary>Registers inputs; each one is appended to Params.Input at once.</summary>
-        protected class GH_InputParamManager
+        /// <summary>Registers params; each one is appended to its list (Params.Input or Params.Output) at once.</summary>
+        protected abstract class GH_ParamManager
         {
-            private readonly GH_Component _owner;
+            private readonly List<IGH_Param> _params;
 
-            internal GH_InputParamManager(GH_Component owner)
+            private protected GH_ParamManager(List<IGH_Param> @params)
             {
-                _owner = owner;
+                _params = @params;
             }
 
-            public IGH_Param this[int index] => _owner.Params.Input[index];
+            public IGH_Param this[int index] => _params[index];
 
-            private int Add(ParamKind kind, string name, string nickname, string description, GH_ParamAccess access, bool hasDefault = false, object @default = null)
-            {
-                var param = new BuiltInParam(kind, name, nickname, description, access);
-                if (hasDefault) SetDefault(param, @default);
-                return _owner.AddInput(param);
-            }
-
-            private static void SetDefault(IHostParam param, object value)
-            {
-                if (!param.TryToGoo(value, out var goo)) throw new ArgumentException($"Default {value} does not fit {param.KindName}");
-                param.Data.Default = new List<IGH_Goo> { goo };
-            }
+            private protected int Add(ParamKind kind, string name, string nickname, string description, GH_ParamAccess access)
+                => AddParameter(new BuiltInParam(kind, name, nickname, description, access));
 
             public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access)
                 => Add(ParamKind.Text, name, nickname, description, access);
+
+            public int AddBrepParameter(string name, string nickname, string description, GH_ParamAccess access)
+                => Add(ParamKind.Brep, name, nickname, description, access);
+
+            public int AddCurveParameter(string name, string nickname, string description, GH_ParamAccess access)
+                => Add(ParamKind.Curve, name, nickname, description, access);
+
+            /// <summary>Adds the param with its own name, nickname, description and access.</summary>
+            public int AddParameter(IGH_Param param)
+            {
+                Hosted(param);
+                _params.Add(param);
+                return _params.Count - 1;
+            }
+
+            /// <summary>Renames the param and sets its access, then adds it.</summary>
+            public int AddParameter(IGH_Param param, string name, string nickname, string description, GH_ParamAccess access)
+            {
+                if (param == null) throw new ArgumentNullException(nameof(param));
+                param.Name = name;
+                param.NickName = nickname;
+                param.Description = description;
+                param.Access = access;
+                return AddParameter(param);
+            }
+        }
+
+        protected class GH_InputParamManager : GH_ParamManager
+        {
+            internal GH_InputParamManager(GH_Component owner) : base(owner.Params.Input)
+            {
+            }
+
+            private int AddWithDefault(ParamKind kind, string name, string nickname, string description, GH_ParamAccess access, object @default)
+            {
+                var param = new BuiltInParam(kind, name, nickname, description, access);
+                IHostParam host = param;
+                if (!host.TryToGoo(@default, out var goo)) throw new ArgumentException($"Default {@default} does not fit {host.KindName}");
+                host.Data.Default = new List<IGH_Goo> { goo };
+                return AddParameter(param);
+            }
 
             public int AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access)
                 => Add(ParamKind.Boolean, name, nickname, description, access);
 
             public int AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access, bool @default)
-                => Add(ParamKind.Boolean, name, nickname, description, access, true, @default);
+                => AddWithDefault(ParamKind.Boolean, name, nickname, description, access, @default);
 
             public int AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access)
                 => Add(ParamKind.Integer, name, nickname, description, access);
 
             public int AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access, int @default)
-                => Add(ParamKind.Integer, name, nickname, description, access, true, @default);
+                => AddWithDefault(ParamKind.Integer, name, nickname, description, access, @default);
 
             public int AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access, double @default)
-                => Add(ParamKind.Number, name, nickname, description, access, true, @default);
+                => AddWithDefault(ParamKind.Number, name, nickname, description, access, @default);
 
             public int AddPointParameter(string name, string nickname, string description, GH_ParamAccess access)
                 => Add(ParamKind.Point, name, nickname, description, access);
 
             public int AddPointParameter(string name, string nickname, string description, GH_ParamAccess access, Point3d @default)
-                => Add(ParamKind.Point, name, nickname, description, access, true, @default);
-
-            public int AddBrepParameter(string name, string nickname, string description, GH_ParamAccess access)
-                => Add(ParamKind.Brep, name, nickname, description, access);
-
-            public int AddCurveParameter(string name, string nickname, string description, GH_ParamAccess access)
-                => Add(ParamKind.Curve, name, nickname, description, access);
+                => AddWithDefault(ParamKind.Point, name, nickname, description, access, @default);
 
             public int AddRectangleParameter(string name, string nickname, string description, GH_ParamAccess access)
                 => Add(ParamKind.Rectangle, name, nickname, description, access);
-
-            /// <summary>Adds the param with its own name, nickname, description and access.</summary>
-            public int AddParameter(IGH_Param param) => _owner.AddInput(param);
-
-            /// <summary>Renames the param and sets its access, then adds it.</summary>
-            public int AddParameter(IGH_Param param, string name, string nickname, string description, GH_ParamAccess access)
-            {
-                Rename(param, name, nickname, description, access);
-                return _owner.AddInput(param);
-            }
         }
 
-        /// <summary>Registers outputs; each one is appended to Params.Output at once.</summary>
-        protected class GH_OutputParamManager
+        protected class GH_OutputParamManager : GH_ParamManager
         {
-            private readonly GH_Component _owner;
-
-            internal GH_OutputParamManager(GH_Component owner)
+            internal GH_OutputParamManager(GH_Component owner) : base(owner.Params.Output)
             {
-                _owner = owner;
             }
-
-            public IGH_Param this[int index] => _owner.Params.Output[index];
-
-            private int Add(ParamKind kind, string name, string nickname, string description, GH_ParamAccess access)
-                => _owner.AddOutput(new BuiltInParam(kind, name, nickname, description, access));
-
-            public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access)
-                => Add(ParamKind.Text, name, nickname, description, access);
-
-            public int AddCurveParameter(string name, string nickname, string description, GH_ParamAccess access)
-                => Add(ParamKind.Curve, name, nickname, description, access);
-
-            public int AddBrepParameter(string name, string nickname, string description, GH_ParamAccess access)
-                => Add(ParamKind.Brep, name, nickname, description, access);
 
             public int AddGenericParameter(string name, string nickname, string description, GH_ParamAccess access)
                 => Add(ParamKind.Generic, name, nickname, description, access);
 
             public int AddGeometryParameter(string name, string nickname, string description, GH_ParamAccess access)
                 => Add(ParamKind.Geometry, name, nickname, description, access);
-
-            public int AddParameter(IGH_Param param) => _owner.AddOutput(param);
-
-            public int AddParameter(IGH_Param param, string name, string nickname, string description, GH_ParamAccess access)
-            {
-                Rename(param, name, nickname, description, access);
-                return _owner.AddOutput(param);
-            }
-        }
-
-        private static void Rename(IGH_Param param, string name, string nickname, string description, GH_ParamAccess access)
-        {
-            if (param == null) throw new ArgumentNullException(nameof(param));
-            param.Name = name;
-            param.NickName = nickname;
-            param.Description = description;
-            param.Access = access;
         }
 
         private static IHostParam Hosted(IGH_Param param)
@@ -173,20 +153,6 @@ namespace Grasshopper.Kernel
             if (param == null) throw new ArgumentNullException(nameof(param));
             if (!(param is IHostParam host)) throw new ArgumentException($"{param.GetType().Name} is not a GH_Param<T>");
             return host;
-        }
-
-        private int AddInput(IGH_Param param)
-        {
-            Hosted(param);
-            Params.Input.Add(param);
-            return Params.Input.Count - 1;
-        }
-
-        private int AddOutput(IGH_Param param)
-        {
-            Hosted(param);
-            Params.Output.Add(param);
-            return Params.Output.Count - 1;
         }
 
         // ---------------- host side ----------------

@@ -157,10 +157,10 @@ namespace Grasshopper.Kernel
 
         // ---------------- host side ----------------
 
-        /// <summary>The parameter named name (by Name, else by NickName), or null.</summary>
+        /// <summary>The parameter named name, or null.</summary>
         internal static IGH_Param FindParam(List<IGH_Param> list, string name)
         {
-            return list.FirstOrDefault(p => p.Name == name) ?? list.FirstOrDefault(p => p.NickName == name);
+            return list.FirstOrDefault(p => p.Name == name);
         }
 
         private IGH_Param Input(string name)

@@ -25,7 +25,7 @@ namespace Grasshopper.Kernel
         private readonly Dictionary<GH_RuntimeMessageLevel, List<string>> _messages = new Dictionary<GH_RuntimeMessageLevel, List<string>>();
 
         protected GH_Component(string name, string nickname, string description, string category, string subCategory)
-            : base(name, nickname, description, category, subCategory)
+            : base(name)
         {
             Params = new GH_ComponentParamServer();
             RegisterInputParams(new GH_InputParamManager(this));
@@ -75,7 +75,7 @@ namespace Grasshopper.Kernel
             public int AddCurveParameter(string name, string nickname, string description, GH_ParamAccess access)
                 => Add(ParamKind.Curve, name, nickname, description, access);
 
-            /// <summary>Adds the param with its own name, nickname, description and access.</summary>
+            /// <summary>Adds the param with its own name and access.</summary>
             public int AddParameter(IGH_Param param)
             {
                 Hosted(param);
@@ -88,8 +88,6 @@ namespace Grasshopper.Kernel
             {
                 if (param == null) throw new ArgumentNullException(nameof(param));
                 param.Name = name;
-                param.NickName = nickname;
-                param.Description = description;
                 param.Access = access;
                 return AddParameter(param);
             }

@@ -18,7 +18,7 @@ namespace Grasshopper.Kernel
         private readonly ParamData _data = new ParamData();
 
         protected GH_Param(string name, string nickname, string description, string category, string subcategory, GH_ParamAccess access)
-            : base(name, nickname, description, category, subcategory)
+            : base(name)
         {
             Access = access;
         }

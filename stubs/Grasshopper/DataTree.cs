@@ -49,7 +49,5 @@ namespace Grasshopper
         {
             return _branches.Select(kv => new KeyValuePair<GH_Path, IList>(kv.Key, kv.Value));
         }
-
-        public override string ToString() => $"Tree ({BranchCount} branches)";
     }
 }

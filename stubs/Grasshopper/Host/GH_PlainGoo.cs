@@ -13,6 +13,5 @@ namespace Grasshopper.Host
         public override string TypeName => Value == null ? "Null" : Value.GetType().Name;
         public override string TypeDescription => "Plain value held by a built-in parameter";
         public override IGH_Goo Duplicate() => new GH_PlainGoo(Value);
-        public override string ToString() => Value == null ? "<null>" : Value.ToString();
     }
 }

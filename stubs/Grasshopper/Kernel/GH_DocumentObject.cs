@@ -32,7 +32,5 @@ namespace Grasshopper.Kernel
 
         /// <summary>24x24 toolbar icon; none by default.</summary>
         protected virtual Bitmap Icon => null;
-
-        public override string ToString() => Name;
     }
 }

@@ -35,8 +35,6 @@ namespace Grasshopper.Kernel
         public GH_ParamAccess Access { get; set; }
         public bool Optional { get; set; }
 
-        public override string ToString() => $"{Name} ({Access})";
-
         // ---- host side ----
 
         ParamData IHostParam.Data => _data;

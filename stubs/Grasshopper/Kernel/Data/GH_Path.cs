@@ -42,8 +42,6 @@ namespace Grasshopper.Kernel.Data
             }
             return _indices.Length.CompareTo(other._indices.Length);
         }
-
-        public override string ToString() => "{" + string.Join(";", _indices) + "}";
     }
 
     /// <summary>A tree of data, as SetDataTree takes it.</summary>

@@ -29,7 +29,5 @@ namespace Grasshopper.Kernel.Types
             }
             return base.CastFrom(source);
         }
-
-        public override string ToString() => Value == null ? "Null Brep" : "Brep";
     }
 }

@@ -64,8 +64,6 @@ namespace Grasshopper.Kernel.Types
             return false;
         }
 
-        public abstract override string ToString();
-
         object IBoxedGoo.BoxedValue => Value;
     }
 }

@@ -23,20 +23,14 @@ namespace Grasshopper
 
         public IList<GH_Path> Paths => _branches.Keys.ToList();
 
-        public int BranchCount => _branches.Count;
-
         /// <summary>The branch at path (the live list), or null when there is none.</summary>
         public List<T> Branch(GH_Path path)
         {
-            return path != null && _branches.TryGetValue(path, out var branch) ? branch : null;
+            return _branches.TryGetValue(path, out var branch) ? branch : null;
         }
-
-        /// <summary>Every item, branch by branch in path order.</summary>
-        public IEnumerable<T> AllData() => _branches.Values.SelectMany(b => b);
 
         internal List<T> EnsurePath(GH_Path path)
         {
-            if (path == null) path = new GH_Path(0);
             if (!_branches.TryGetValue(path, out var branch))
             {
                 branch = new List<T>();

@@ -2,12 +2,11 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace Grasshopper.Kernel.Data
 {
-    /// <summary>Branch address such as {0;1}; compared by value.</summary>
-    public sealed class GH_Path : IEquatable<GH_Path>, IComparable<GH_Path>
+    /// <summary>Branch address such as {0;1}; trees key their sorted branches by it (CompareTo).</summary>
+    public sealed class GH_Path : IComparable<GH_Path>
     {
         private readonly int[] _indices;
 
@@ -17,19 +16,6 @@ namespace Grasshopper.Kernel.Data
         }
 
         public int[] Indices => (int[])_indices.Clone();
-
-        public bool Equals(GH_Path other) => other != null && _indices.SequenceEqual(other._indices);
-        public override bool Equals(object obj) => Equals(obj as GH_Path);
-
-        public override int GetHashCode()
-        {
-            unchecked
-            {
-                var hash = 17;
-                foreach (var i in _indices) hash = hash * 31 + i;
-                return hash;
-            }
-        }
 
         public int CompareTo(GH_Path other)
         {

@@ -6,10 +6,6 @@ namespace Grasshopper.Kernel.Types
     /// <summary>Holds a Brep by reference (the same object, not a copy).</summary>
     public class GH_Brep : GH_Goo<Brep>
     {
-        public GH_Brep()
-        {
-        }
-
         public GH_Brep(Brep brep) : base(brep)
         {
         }
@@ -19,15 +15,5 @@ namespace Grasshopper.Kernel.Types
         public override string TypeDescription => "Boundary representation";
 
         public override IGH_Goo Duplicate() => new GH_Brep(Value?.DuplicateBrep());
-
-        public override bool CastFrom(object source)
-        {
-            if (source is GH_Brep other)
-            {
-                Value = other.Value;
-                return other.Value != null;
-            }
-            return base.CastFrom(source);
-        }
     }
 }

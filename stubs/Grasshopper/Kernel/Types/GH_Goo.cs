@@ -1,13 +1,10 @@
 // Stand-in for Grasshopper SDK: IGH_Goo and GH_Goo<T> (the wrappers values travel in).
 namespace Grasshopper.Kernel.Types
 {
-    /// <summary>A value wrapped for a parameter.</summary>
+    /// <summary>A value wrapped for a parameter (the members the host calls).</summary>
     public interface IGH_Goo
     {
-        bool IsValid { get; }
         string TypeName { get; }
-        string TypeDescription { get; }
-        IGH_Goo Duplicate();
         bool CastFrom(object source);
         bool CastTo<Q>(ref Q target);
     }

@@ -67,25 +67,11 @@ namespace Grasshopper.Host
                 goo = Conversion.ToBuiltInGoo(value);
                 return true;
             }
-            if (_kind == ParamKind.Brep && value is GH_Brep brepGoo)
-            {
-                goo = brepGoo;
-                return true;
-            }
             var plain = value is IGH_Goo g ? Conversion.Unwrap(g) : value;
             if (plain == null) return true;
-            if (_kind == ParamKind.Brep)
-            {
-                if (plain is Brep brep)
-                {
-                    goo = new GH_Brep(brep);
-                    return true;
-                }
-                return false;
-            }
             if (Conversion.TryConvert(plain, TargetType, out var converted))
             {
-                goo = new GH_PlainGoo(converted);
+                goo = Conversion.ToBuiltInGoo(converted);
                 return true;
             }
             return false;

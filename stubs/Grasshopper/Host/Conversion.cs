@@ -25,7 +25,7 @@ namespace Grasshopper.Host
             return value.GetType().Name;
         }
 
-        /// <summary>Wraps a plain value the way a built-in generic/geometry parameter would.</summary>
+        /// <summary>Wraps a value the way a built-in parameter does: a goo as it is, a Brep as GH_Brep, anything else as GH_PlainGoo.</summary>
         public static IGH_Goo ToBuiltInGoo(object value)
         {
             if (value == null) return null;

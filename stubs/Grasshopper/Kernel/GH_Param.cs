@@ -77,26 +77,10 @@ namespace Grasshopper.Kernel
         }
 
         /// <summary>
-        /// Reading: a goo that is itself a Q is given as it is; otherwise the goo's CastTo decides,
-        /// and failing that its wrapped value is converted.
+        /// Reading: the goo's CastTo decides, and failing that its wrapped value is converted.
         /// </summary>
         bool IHostParam.TryRead<Q>(IGH_Goo goo, ref Q target)
         {
-            if (goo == null) return false;
-            if (goo is GH_PlainGoo plain)
-            {
-                if (Conversion.TryConvert(plain.Value, typeof(Q), out var converted))
-                {
-                    target = (Q)converted;
-                    return true;
-                }
-                return false;
-            }
-            if (typeof(Q) != typeof(object) && goo is Q direct)
-            {
-                target = direct;
-                return true;
-            }
             var tmp = target;
             if (goo.CastTo(ref tmp))
             {

@@ -37,12 +37,7 @@ namespace Grasshopper.Host
             if (data.Count == 0) return false;
             var goo = data[Math.Min(_iteration, data.Count - 1)];
             if (goo == null) return false;
-            var tmp = destination;
-            if (host.TryRead(goo, ref tmp))
-            {
-                destination = tmp;
-                return true;
-            }
+            if (host.TryRead(goo, ref destination)) return true;
             _component.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, $"Invalid cast: {goo.TypeName} » {typeof(T).Name}");
             return false;
         }

@@ -1,6 +1,5 @@
 // Stand-in for the Grasshopper host: how plain values are converted between parameter kinds.
 using System;
-using System.Globalization;
 using Grasshopper.Kernel.Types;
 using Rhino.Geometry;
 
@@ -34,7 +33,7 @@ namespace Grasshopper.Host
             return new GH_PlainGoo(value);
         }
 
-        /// <summary>Converts a plain value to type t (numbers, text, booleans, curves from rectangles).</summary>
+        /// <summary>Converts a plain value to type t: a t as it is, an int or a double to the other (rounded to the nearest int).</summary>
         public static bool TryConvert(object value, Type t, out object result)
         {
             result = null;
@@ -44,95 +43,21 @@ namespace Grasshopper.Host
                 result = value;
                 return true;
             }
-            var inv = CultureInfo.InvariantCulture;
-            if (t == typeof(int))
-            {
-                if (TryNumber(value, out var d) && !double.IsNaN(d) && !double.IsInfinity(d) && Math.Abs(d) <= int.MaxValue)
-                {
-                    result = (int)Math.Round(d, MidpointRounding.AwayFromZero);
-                    return true;
-                }
-                return false;
-            }
+            double d;
+            if (value is int i) d = i;
+            else if (value is double x) d = x;
+            else return false;
             if (t == typeof(double))
             {
-                if (TryNumber(value, out var d))
-                {
-                    result = d;
-                    return true;
-                }
-                return false;
-            }
-            if (t == typeof(string))
-            {
-                result = value is IFormattable f ? f.ToString(null, inv) : value.ToString();
+                result = d;
                 return true;
             }
-            if (t == typeof(bool))
+            if (t == typeof(int) && Math.Abs(d) <= int.MaxValue)
             {
-                if (value is string s)
-                {
-                    if (bool.TryParse(s.Trim(), out var b))
-                    {
-                        result = b;
-                        return true;
-                    }
-                    if (TryNumber(s, out var sd))
-                    {
-                        result = sd != 0;
-                        return true;
-                    }
-                    return false;
-                }
-                if (TryNumber(value, out var d))
-                {
-                    result = d != 0;
-                    return true;
-                }
-                return false;
-            }
-            if (t.IsAssignableFrom(typeof(NurbsCurve)))
-            {
-                if (value is Rectangle3d rectangle)
-                {
-                    result = rectangle.ToNurbsCurve();
-                    return true;
-                }
-                if (value is Polyline polyline)
-                {
-                    result = polyline.ToNurbsCurve();
-                    return true;
-                }
+                result = (int)Math.Round(d, MidpointRounding.AwayFromZero);
+                return true;
             }
             return false;
-        }
-
-        private static bool TryNumber(object value, out double number)
-        {
-            number = 0;
-            switch (value)
-            {
-                case bool b:
-                    number = b ? 1 : 0;
-                    return true;
-                case string s:
-                    return double.TryParse(s.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out number);
-                case int _:
-                case long _:
-                case short _:
-                case byte _:
-                case float _:
-                case double _:
-                case decimal _:
-                case uint _:
-                case ulong _:
-                case ushort _:
-                case sbyte _:
-                    number = Convert.ToDouble(value, CultureInfo.InvariantCulture);
-                    return true;
-                default:
-                    return false;
-            }
         }
     }
 }

@@ -7,14 +7,8 @@ namespace Grasshopper.Host
 {
     internal static class Conversion
     {
-        /// <summary>The value a goo wraps (null for a null goo).</summary>
-        public static object Unwrap(IGH_Goo goo)
-        {
-            if (goo == null) return null;
-            if (goo is IBoxedGoo boxed) return boxed.BoxedValue;
-            object value = null;
-            return goo.CastTo(ref value) ? value : goo;
-        }
+        /// <summary>The value a goo wraps (null for a null goo). Every goo here is a GH_Goo&lt;T&gt;, so an IBoxedGoo.</summary>
+        public static object Unwrap(IGH_Goo goo) => ((IBoxedGoo)goo)?.BoxedValue;
 
         /// <summary>Name of a value's type for messages.</summary>
         public static string TypeNameOf(object value)

@@ -78,13 +78,7 @@ namespace Grasshopper.Host
             var param = Find(_component.Params.Output, paramName, "Output");
             if (param == null) return false;
             if (!Wrap(param, data, out var goo)) return false;
-            var host = (IHostParam)param;
-            var branch = host.Data.Branch(Root);
-            if (param.Access == GH_ParamAccess.item && host.Data.LastItemIteration == _iteration && branch.Count > 0)
-                branch[branch.Count - 1] = goo; // set twice in one iteration: the last value wins
-            else
-                branch.Add(goo);
-            if (param.Access == GH_ParamAccess.item) host.Data.LastItemIteration = _iteration;
+            ((IHostParam)param).Data.Branch(Root).Add(goo);
             return true;
         }
 

@@ -37,8 +37,6 @@ namespace Grasshopper.Host
 
         /// <summary>Output data, by branch.</summary>
         public SortedDictionary<GH_Path, List<IGH_Goo>> Branches = new SortedDictionary<GH_Path, List<IGH_Goo>>();
-        /// <summary>Iteration in which an item output was last set (-1 = none this solve).</summary>
-        public int LastItemIteration = -1;
 
         public List<IGH_Goo> Branch(GH_Path path)
         {
@@ -51,11 +49,5 @@ namespace Grasshopper.Host
         }
 
         public IEnumerable<IGH_Goo> AllOutput() => Branches.Values.SelectMany(b => b);
-
-        public void ClearOutput()
-        {
-            Branches.Clear();
-            LastItemIteration = -1;
-        }
     }
 }

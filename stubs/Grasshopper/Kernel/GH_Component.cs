@@ -208,7 +208,7 @@ namespace Grasshopper.Kernel
         public void Solve()
         {
             _messages.Clear();
-            foreach (var output in Params.Output) Hosted(output).Data.ClearOutput();
+            foreach (var output in Params.Output) Hosted(output).Data.Branches.Clear();
 
             foreach (var input in Params.Input)
             {

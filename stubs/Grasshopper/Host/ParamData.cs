@@ -19,19 +19,14 @@ namespace Grasshopper.Host
         string KindName { get; }
     }
 
-    internal sealed class Wire
-    {
-        public GH_Component Source;
-        public IGH_Param Output;
-    }
-
     internal sealed class ParamData
     {
         /// <summary>Values given with SetInput.</summary>
         public List<IGH_Goo> Own = new List<IGH_Goo>();
         /// <summary>Default given at registration; null when none.</summary>
         public List<IGH_Goo> Default;
-        public List<Wire> Wires = new List<Wire>();
+        /// <summary>The outputs (of other components) wired into this input.</summary>
+        public List<IGH_Param> Wires = new List<IGH_Param>();
         /// <summary>Input data collected for the current solve.</summary>
         public List<IGH_Goo> Collected = new List<IGH_Goo>();
 

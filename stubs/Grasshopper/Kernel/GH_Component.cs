@@ -196,8 +196,8 @@ namespace Grasshopper.Kernel
             if (source == null) throw new ArgumentNullException(nameof(source));
             var host = Hosted(Input(inputName));
             var output = source.OutputParam(outputName);
-            if (!host.Data.Wires.Any(w => w.Source == source && w.Output == output))
-                host.Data.Wires.Add(new Wire { Source = source, Output = output });
+            if (!host.Data.Wires.Contains(output))
+                host.Data.Wires.Add(output);
         }
 
         /// <summary>
@@ -254,9 +254,9 @@ namespace Grasshopper.Kernel
             var data = new List<IGH_Goo>();
             if (host.Data.Wires.Count > 0)
             {
-                foreach (var wire in host.Data.Wires)
+                foreach (var output in host.Data.Wires)
                 {
-                    foreach (var goo in Hosted(wire.Output).Data.AllOutput())
+                    foreach (var goo in Hosted(output).Data.AllOutput())
                     {
                         if (host.TryToGoo(goo, out var converted))
                             data.Add(converted);

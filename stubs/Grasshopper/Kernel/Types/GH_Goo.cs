@@ -39,16 +39,8 @@ namespace Grasshopper.Kernel.Types
         public abstract string TypeDescription { get; }
         public abstract IGH_Goo Duplicate();
 
-        /// <summary>Takes a value of type T by reference; anything else is refused.</summary>
-        public virtual bool CastFrom(object source)
-        {
-            if (source is T value)
-            {
-                Value = value;
-                return true;
-            }
-            return false;
-        }
+        /// <summary>Refuses: the project's goo types take their own values before they call this.</summary>
+        public virtual bool CastFrom(object source) => false;
 
         /// <summary>Gives Value when it is a Q; anything else is refused.</summary>
         public virtual bool CastTo<Q>(ref Q target)

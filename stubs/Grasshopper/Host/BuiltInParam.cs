@@ -37,7 +37,7 @@ namespace Grasshopper.Host
 
         public override Guid ComponentGuid => new Guid((int)_kind + 1, 0x4748, 0x5354, 0, 0, 0, 0, 0, 0, 0, 0);
 
-        internal override string KindName => _kind == ParamKind.Generic ? "Generic Data" : _kind.ToString();
+        internal override string KindName => _kind.ToString();
 
         private Type TargetType
         {

@@ -58,20 +58,10 @@ namespace Grasshopper.Kernel
                 return true;
             }
             var fresh = (T)Activator.CreateInstance(typeof(T));
-            if (fresh.CastFrom(value))
+            if (fresh.CastFrom(value) || fresh.CastFrom(value is IGH_Goo g ? Conversion.Unwrap(g) : Conversion.ToBuiltInGoo(value)))
             {
                 goo = fresh;
                 return true;
-            }
-            object second = value is IGH_Goo g ? Conversion.Unwrap(g) : Conversion.ToBuiltInGoo(value);
-            if (second != null && !ReferenceEquals(second, value))
-            {
-                fresh = (T)Activator.CreateInstance(typeof(T));
-                if (fresh.CastFrom(second))
-                {
-                    goo = fresh;
-                    return true;
-                }
             }
             return false;
         }

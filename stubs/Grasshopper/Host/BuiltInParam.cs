@@ -37,7 +37,7 @@ namespace Grasshopper.Host
 
         public override Guid ComponentGuid => new Guid((int)_kind + 1, 0x4748, 0x5354, 0, 0, 0, 0, 0, 0, 0, 0);
 
-        internal override string KindName => _kind == ParamKind.Generic ? "Generic Data" : _kind.ToString();
+        internal override string KindName => _kind.ToString();
 
         private Type TargetType
         {
@@ -67,25 +67,11 @@ namespace Grasshopper.Host
                 goo = Conversion.ToBuiltInGoo(value);
                 return true;
             }
-            if (_kind == ParamKind.Brep && value is GH_Brep brepGoo)
-            {
-                goo = brepGoo;
-                return true;
-            }
             var plain = value is IGH_Goo g ? Conversion.Unwrap(g) : value;
             if (plain == null) return true;
-            if (_kind == ParamKind.Brep)
-            {
-                if (plain is Brep brep)
-                {
-                    goo = new GH_Brep(brep);
-                    return true;
-                }
-                return false;
-            }
             if (Conversion.TryConvert(plain, TargetType, out var converted))
             {
-                goo = new GH_PlainGoo(converted);
+                goo = Conversion.ToBuiltInGoo(converted);
                 return true;
             }
             return false;

@@ -1,6 +1,5 @@
 // Stand-in for the Grasshopper host: how plain values are converted between parameter kinds.
 using System;
-using System.Globalization;
 using Grasshopper.Kernel.Types;
 using Rhino.Geometry;
 
@@ -8,14 +7,8 @@ namespace Grasshopper.Host
 {
     internal static class Conversion
     {
-        /// <summary>The value a goo wraps (null for a null goo).</summary>
-        public static object Unwrap(IGH_Goo goo)
-        {
-            if (goo == null) return null;
-            if (goo is IBoxedGoo boxed) return boxed.BoxedValue;
-            object value = null;
-            return goo.CastTo(ref value) ? value : goo;
-        }
+        /// <summary>The value a goo wraps (null for a null goo). Every goo here is a GH_Goo&lt;T&gt;, so an IBoxedGoo.</summary>
+        public static object Unwrap(IGH_Goo goo) => ((IBoxedGoo)goo)?.BoxedValue;
 
         /// <summary>Name of a value's type for messages.</summary>
         public static string TypeNameOf(object value)
@@ -25,7 +18,7 @@ namespace Grasshopper.Host
             return value.GetType().Name;
         }
 
-        /// <summary>Wraps a plain value the way a built-in generic/geometry parameter would.</summary>
+        /// <summary>Wraps a value the way a built-in parameter does: a goo as it is, a Brep as GH_Brep, anything else as GH_PlainGoo.</summary>
         public static IGH_Goo ToBuiltInGoo(object value)
         {
             if (value == null) return null;
@@ -34,7 +27,7 @@ namespace Grasshopper.Host
             return new GH_PlainGoo(value);
         }
 
-        /// <summary>Converts a plain value to type t (numbers, text, booleans, curves from rectangles).</summary>
+        /// <summary>Converts a plain value to type t: a t as it is, an int or a double to the other (rounded to the nearest int).</summary>
         public static bool TryConvert(object value, Type t, out object result)
         {
             result = null;
@@ -44,95 +37,21 @@ namespace Grasshopper.Host
                 result = value;
                 return true;
             }
-            var inv = CultureInfo.InvariantCulture;
-            if (t == typeof(int))
-            {
-                if (TryNumber(value, out var d) && !double.IsNaN(d) && !double.IsInfinity(d) && Math.Abs(d) <= int.MaxValue)
-                {
-                    result = (int)Math.Round(d, MidpointRounding.AwayFromZero);
-                    return true;
-                }
-                return false;
-            }
+            double d;
+            if (value is int i) d = i;
+            else if (value is double x) d = x;
+            else return false;
             if (t == typeof(double))
             {
-                if (TryNumber(value, out var d))
-                {
-                    result = d;
-                    return true;
-                }
-                return false;
-            }
-            if (t == typeof(string))
-            {
-                result = value is IFormattable f ? f.ToString(null, inv) : value.ToString();
+                result = d;
                 return true;
             }
-            if (t == typeof(bool))
+            if (t == typeof(int) && Math.Abs(d) <= int.MaxValue)
             {
-                if (value is string s)
-                {
-                    if (bool.TryParse(s.Trim(), out var b))
-                    {
-                        result = b;
-                        return true;
-                    }
-                    if (TryNumber(s, out var sd))
-                    {
-                        result = sd != 0;
-                        return true;
-                    }
-                    return false;
-                }
-                if (TryNumber(value, out var d))
-                {
-                    result = d != 0;
-                    return true;
-                }
-                return false;
-            }
-            if (t.IsAssignableFrom(typeof(NurbsCurve)))
-            {
-                if (value is Rectangle3d rectangle)
-                {
-                    result = rectangle.ToNurbsCurve();
-                    return true;
-                }
-                if (value is Polyline polyline)
-                {
-                    result = polyline.ToNurbsCurve();
-                    return true;
-                }
+                result = (int)Math.Round(d, MidpointRounding.AwayFromZero);
+                return true;
             }
             return false;
-        }
-
-        private static bool TryNumber(object value, out double number)
-        {
-            number = 0;
-            switch (value)
-            {
-                case bool b:
-                    number = b ? 1 : 0;
-                    return true;
-                case string s:
-                    return double.TryParse(s.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out number);
-                case int _:
-                case long _:
-                case short _:
-                case byte _:
-                case float _:
-                case double _:
-                case decimal _:
-                case uint _:
-                case ulong _:
-                case ushort _:
-                case sbyte _:
-                    number = Convert.ToDouble(value, CultureInfo.InvariantCulture);
-                    return true;
-                default:
-                    return false;
-            }
         }
     }
 }

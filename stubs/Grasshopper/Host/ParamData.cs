@@ -19,26 +19,19 @@ namespace Grasshopper.Host
         string KindName { get; }
     }
 
-    internal sealed class Wire
-    {
-        public GH_Component Source;
-        public IGH_Param Output;
-    }
-
     internal sealed class ParamData
     {
         /// <summary>Values given with SetInput.</summary>
         public List<IGH_Goo> Own = new List<IGH_Goo>();
         /// <summary>Default given at registration; null when none.</summary>
         public List<IGH_Goo> Default;
-        public List<Wire> Wires = new List<Wire>();
+        /// <summary>The outputs (of other components) wired into this input.</summary>
+        public List<IGH_Param> Wires = new List<IGH_Param>();
         /// <summary>Input data collected for the current solve.</summary>
         public List<IGH_Goo> Collected = new List<IGH_Goo>();
 
         /// <summary>Output data, by branch.</summary>
         public SortedDictionary<GH_Path, List<IGH_Goo>> Branches = new SortedDictionary<GH_Path, List<IGH_Goo>>();
-        /// <summary>Iteration in which an item output was last set (-1 = none this solve).</summary>
-        public int LastItemIteration = -1;
 
         public List<IGH_Goo> Branch(GH_Path path)
         {
@@ -51,11 +44,5 @@ namespace Grasshopper.Host
         }
 
         public IEnumerable<IGH_Goo> AllOutput() => Branches.Values.SelectMany(b => b);
-
-        public void ClearOutput()
-        {
-            Branches.Clear();
-            LastItemIteration = -1;
-        }
     }
 }

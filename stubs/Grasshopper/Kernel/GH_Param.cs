@@ -18,7 +18,7 @@ namespace Grasshopper.Kernel
         private readonly ParamData _data = new ParamData();
 
         protected GH_Param(string name, string nickname, string description, string category, string subcategory, GH_ParamAccess access)
-            : base(name, nickname, description, category, subcategory)
+            : base(name)
         {
             Access = access;
         }
@@ -34,8 +34,6 @@ namespace Grasshopper.Kernel
 
         public GH_ParamAccess Access { get; set; }
         public bool Optional { get; set; }
-
-        public override string ToString() => $"{Name} ({Access})";
 
         // ---- host side ----
 
@@ -60,45 +58,19 @@ namespace Grasshopper.Kernel
                 return true;
             }
             var fresh = (T)Activator.CreateInstance(typeof(T));
-            if (fresh.CastFrom(value))
+            if (fresh.CastFrom(value) || fresh.CastFrom(value is IGH_Goo g ? Conversion.Unwrap(g) : Conversion.ToBuiltInGoo(value)))
             {
                 goo = fresh;
                 return true;
-            }
-            object second = value is IGH_Goo g ? Conversion.Unwrap(g) : Conversion.ToBuiltInGoo(value);
-            if (second != null && !ReferenceEquals(second, value))
-            {
-                fresh = (T)Activator.CreateInstance(typeof(T));
-                if (fresh.CastFrom(second))
-                {
-                    goo = fresh;
-                    return true;
-                }
             }
             return false;
         }
 
         /// <summary>
-        /// Reading: a goo that is itself a Q is given as it is; otherwise the goo's CastTo decides,
-        /// and failing that its wrapped value is converted.
+        /// Reading: the goo's CastTo decides, and failing that its wrapped value is converted.
         /// </summary>
         bool IHostParam.TryRead<Q>(IGH_Goo goo, ref Q target)
         {
-            if (goo == null) return false;
-            if (goo is GH_PlainGoo plain)
-            {
-                if (Conversion.TryConvert(plain.Value, typeof(Q), out var converted))
-                {
-                    target = (Q)converted;
-                    return true;
-                }
-                return false;
-            }
-            if (typeof(Q) != typeof(object) && goo is Q direct)
-            {
-                target = direct;
-                return true;
-            }
             var tmp = target;
             if (goo.CastTo(ref tmp))
             {

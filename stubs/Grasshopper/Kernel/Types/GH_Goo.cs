@@ -1,13 +1,10 @@
 // Stand-in for Grasshopper SDK: IGH_Goo and GH_Goo<T> (the wrappers values travel in).
 namespace Grasshopper.Kernel.Types
 {
-    /// <summary>A value wrapped for a parameter.</summary>
+    /// <summary>A value wrapped for a parameter (the members the host calls).</summary>
     public interface IGH_Goo
     {
-        bool IsValid { get; }
         string TypeName { get; }
-        string TypeDescription { get; }
-        IGH_Goo Duplicate();
         bool CastFrom(object source);
         bool CastTo<Q>(ref Q target);
     }
@@ -42,16 +39,8 @@ namespace Grasshopper.Kernel.Types
         public abstract string TypeDescription { get; }
         public abstract IGH_Goo Duplicate();
 
-        /// <summary>Takes a value of type T by reference; anything else is refused.</summary>
-        public virtual bool CastFrom(object source)
-        {
-            if (source is T value)
-            {
-                Value = value;
-                return true;
-            }
-            return false;
-        }
+        /// <summary>Refuses: the project's goo types take their own values before they call this.</summary>
+        public virtual bool CastFrom(object source) => false;
 
         /// <summary>Gives Value when it is a Q; anything else is refused.</summary>
         public virtual bool CastTo<Q>(ref Q target)
@@ -63,8 +52,6 @@ namespace Grasshopper.Kernel.Types
             }
             return false;
         }
-
-        public abstract override string ToString();
 
         object IBoxedGoo.BoxedValue => Value;
     }

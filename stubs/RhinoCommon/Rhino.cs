@@ -30,8 +30,6 @@ namespace Rhino
         /// <summary>The value Rhino uses for "not set".</summary>
         internal const double UnsetValue = -1.23432101234321e+308;
 
-        internal const double ZeroTolerance = 1.0e-12;
-
         internal static double ToRadians(double degrees) => degrees * Math.PI / 180.0;
 
         /// <summary>False for NaN, infinities and the unset value.</summary>

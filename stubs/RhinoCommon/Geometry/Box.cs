@@ -24,10 +24,6 @@ namespace Rhino.Geometry
 
         public Interval Y => y;
 
-        internal Interval Z => z;
-
-        internal Plane Plane => plane;
-
         private V3 Corner(double u, double v, double w) =>
             V3.Of(plane.Origin) + V3.Of(plane.XAxis) * u + V3.Of(plane.YAxis) * v + V3.Of(plane.ZAxis) * w;
 

@@ -80,13 +80,6 @@ namespace Rhino.Geometry
         {
         }
 
-        /// <summary>Concatenates the segments (a segment's first point is not repeated when it is the previous end).</summary>
-        internal PolyCurve(IEnumerable<Curve> segments) : base()
-        {
-            if (segments == null) return;
-            foreach (var s in segments) Append(s);
-        }
-
         /// <summary>Adds a copy of the curve as the last segment; false for a null or empty curve.</summary>
         public bool Append(Curve curve)
         {
@@ -144,8 +137,6 @@ namespace Rhino.Geometry
         {
             _points = collection == null ? new List<Point3d>() : new List<Point3d>(collection);
         }
-
-        internal int Count => _points.Count;
 
         /// <summary>Appends a point (re-adding point 0 closes the outline).</summary>
         public void Add(Point3d item) => _points.Add(item);

@@ -46,10 +46,6 @@ namespace Rhino.Geometry
 
         public static Point3d operator +(Point3d p, Vector3d v) => new Point3d(p._x + v.X, p._y + v.Y, p._z + v.Z);
 
-        internal static Point3d Add(Point3d p, Vector3d v) => new Point3d(p._x + v.X, p._y + v.Y, p._z + v.Z);
-
-        internal static Point3d Subtract(Point3d p, Vector3d v) => new Point3d(p._x - v.X, p._y - v.Y, p._z - v.Z);
-
         /// <summary>Point at parameter s on the segment a-b (s = 0 gives a, s = 1 gives b).</summary>
         internal static Point3d Lerp(Point3d a, Point3d b, double s)
         {
@@ -59,11 +55,6 @@ namespace Rhino.Geometry
         }
 
         internal static Point3d Mid(Point3d a, Point3d b) => new Point3d(0.5 * (a._x + b._x), 0.5 * (a._y + b._y), 0.5 * (a._z + b._z));
-
-        internal bool EpsilonEquals(Point3d other, double epsilon)
-        {
-            return Math.Abs(_x - other._x) <= epsilon && Math.Abs(_y - other._y) <= epsilon && Math.Abs(_z - other._z) <= epsilon;
-        }
 
         public override string ToString()
         {

@@ -69,12 +69,6 @@ namespace Rhino.Geometry
             _y = height;
         }
 
-        internal Plane Plane => _plane;
-
-        internal Interval X => _x;
-
-        internal Interval Y => _y;
-
         /// <summary>Closed degree-1 outline of 5 points, counter-clockwise in the plane.</summary>
         public NurbsCurve ToNurbsCurve()
         {

@@ -32,14 +32,6 @@ namespace Rhino.Geometry
         public double M21 => _m21;
         public double M22 => _m22;
 
-        internal double M03 => _m03;
-        internal double M13 => _m13;
-        internal double M23 => _m23;
-        internal double M30 => _m30;
-        internal double M31 => _m31;
-        internal double M32 => _m32;
-        internal double M33 => _m33;
-
         /// <summary>Entry at row r, column c.</summary>
         internal double this[int r, int c]
         {

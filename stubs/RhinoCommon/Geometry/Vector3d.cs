@@ -38,8 +38,6 @@ namespace Rhino.Geometry
 
         internal double SquareLength => _x * _x + _y * _y + _z * _z;
 
-        internal bool IsTiny(double tolerance = 1e-12) => Length <= tolerance;
-
         /// <summary>Dot product.</summary>
         public static double Multiply(Vector3d a, Vector3d b) => a._x * b._x + a._y * b._y + a._z * b._z;
 
@@ -47,8 +45,6 @@ namespace Rhino.Geometry
         {
             return new Vector3d(a._y * b._z - a._z * b._y, a._z * b._x - a._x * b._z, a._x * b._y - a._y * b._x);
         }
-
-        internal static Vector3d Add(Vector3d a, Vector3d b) => new Vector3d(a._x + b._x, a._y + b._y, a._z + b._z);
 
         internal static Vector3d Subtract(Vector3d a, Vector3d b) => new Vector3d(a._x - b._x, a._y - b._y, a._z - b._z);
 

@@ -212,7 +212,7 @@ namespace Rhino.Geometry
         public bool ClosestPoint(Point3d testPoint, out Point3d closestPoint, out ComponentIndex ci, out double s, out double t, double maximumDistance, out Vector3d normal)
         {
             closestPoint = testPoint;
-            ci = new ComponentIndex(0, -1);
+            ci = new ComponentIndex();
             s = t = 0;
             normal = Vector3d.Zero;
             V3 p = V3.Of(testPoint);
@@ -228,7 +228,6 @@ namespace Rhino.Geometry
             if (best == null) return false;
             if (maximumDistance > 0 && bestD > maximumDistance) return false;
             closestPoint = bestPt.P;
-            ci = new ComponentIndex(3, best.index); // 3: a Brep face, as RhinoCommon numbers component types
             best.WorldToUV(bestPt, out s, out t);
             normal = best.frame.N.V;
             return true;

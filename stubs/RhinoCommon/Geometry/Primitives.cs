@@ -86,21 +86,9 @@ namespace Rhino.Geometry
         }
     }
 
-    /// <summary>Which part of a Brep or other geometry something refers to (value type).</summary>
+    /// <summary>Which part of a Brep or other geometry something refers to (value type; the callers only receive it, nothing reads it).</summary>
     public struct ComponentIndex
     {
-        private int _type;
-        private int _index;
-
-        internal ComponentIndex(int type, int index)
-        {
-            _type = type;
-            _index = index;
-        }
-
-        internal int ComponentIndexType => _type;
-
-        internal int Index => _index;
     }
 
     /// <summary>A control point of a NurbsCurve (value type).</summary>

@@ -27,19 +27,15 @@ namespace Rhino.Geometry
         private V3 Corner(double u, double v, double w) =>
             V3.Of(plane.Origin) + V3.Of(plane.XAxis) * u + V3.Of(plane.YAxis) * v + V3.Of(plane.ZAxis) * w;
 
-        private static double Mid(Interval i) => 0.5 * (i.T0 + i.T1);
-
-        private static double Len(Interval i) => Math.Abs(i.T1 - i.T0);
-
         /// <summary>World-space centre of the box.</summary>
-        public Point3d Center => Corner(Mid(x), Mid(y), Mid(z)).P;
+        public Point3d Center => Corner(x.Mid, y.Mid, z.Mid).P;
 
         /// <summary>Surface area 2(xy + yz + zx).</summary>
         public double Area
         {
             get
             {
-                double a = Len(x), b = Len(y), c = Len(z);
+                double a = x.Length, b = y.Length, c = z.Length;
                 return 2 * (a * b + b * c + c * a);
             }
         }
@@ -48,13 +44,13 @@ namespace Rhino.Geometry
         public Brep ToBrep()
         {
             if (V3.Of(plane.XAxis).Length == 0 || V3.Of(plane.YAxis).Length == 0 || V3.Of(plane.ZAxis).Length == 0) return null;
-            if (Len(x) <= 0 || Len(y) <= 0 || Len(z) <= 0) return null;
-            double[] xs = { Math.Min(x.T0, x.T1), Math.Max(x.T0, x.T1) };
-            double[] ys = { Math.Min(y.T0, y.T1), Math.Max(y.T0, y.T1) };
-            double[] zs = { Math.Min(z.T0, z.T1), Math.Max(z.T0, z.T1) };
+            if (x.Length <= 0 || y.Length <= 0 || z.Length <= 0) return null;
+            double[] xs = { x.Min, x.Max };
+            double[] ys = { y.Min, y.Max };
+            double[] zs = { z.Min, z.Max };
             Box self = this;
             V3 C(int i, int j, int k) => self.Corner(xs[i], ys[j], zs[k]);
-            V3 center = Corner(Mid(x), Mid(y), Mid(z));
+            V3 center = Corner(x.Mid, y.Mid, z.Mid);
             var quads = new List<List<V3>>
             {
                 new List<V3> { C(0,0,0), C(1,0,0), C(1,1,0), C(0,1,0) },
@@ -72,7 +68,7 @@ namespace Rhino.Geometry
                 if (V3.Dot(Poly.Newell(q), m - center) < 0) q.Reverse();
                 faces.Add(new BrepFace(q, new List<V3>[0]));
             }
-            double size = Math.Max(Len(x), Math.Max(Len(y), Len(z)));
+            double size = Math.Max(x.Length, Math.Max(y.Length, z.Length));
             return Brep.FromFaces(faces, Math.Max(Brep.DefaultTolerance, size * 1e-9));
         }
     }

@@ -29,7 +29,6 @@ namespace Rhino.Geometry.BrepKernel
         public V3 Unit { get { double l = Length; return l > 1e-300 ? this * (1.0 / l) : new V3(0, 0, 0); } }
         public static double Dist(V3 a, V3 b) => (a - b).Length;
         public static V3 Lerp(V3 a, V3 b, double t) => a + (b - a) * t;
-        public override string ToString() => $"({X:0.###},{Y:0.###},{Z:0.###})";
     }
 
     internal struct P2

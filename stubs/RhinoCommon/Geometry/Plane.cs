@@ -104,10 +104,5 @@ namespace Rhino.Geometry
 
         /// <summary>Signed distance of a point from the plane along Z.</summary>
         internal double DistanceTo(Point3d p) => Vector3d.Multiply(p - _origin, _z);
-
-        public override string ToString()
-        {
-            return "Origin=" + _origin + " X=" + _x + " Y=" + _y + " Z=" + _z;
-        }
     }
 }

@@ -1,6 +1,5 @@
 // Part of the stand-in of RhinoCommon (Rhino's SDK) for this plug-in: Interval, Line, Rectangle3d, ComponentIndex, ControlPoint.
 using System;
-using System.Globalization;
 
 namespace Rhino.Geometry
 {
@@ -34,8 +33,6 @@ namespace Rhino.Geometry
 
         /// <summary>True when a is shorter than b.</summary>
         public static bool operator <(Interval a, Interval b) => a.Length < b.Length;
-
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{0},{1}", _t0, _t1);
     }
 
     /// <summary>A straight segment From → To (value type).</summary>

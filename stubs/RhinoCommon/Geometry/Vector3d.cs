@@ -1,6 +1,5 @@
 // Part of the stand-in of RhinoCommon (Rhino's SDK) for this plug-in: Vector3d.
 using System;
-using System.Globalization;
 
 namespace Rhino.Geometry
 {
@@ -101,11 +100,6 @@ namespace Rhino.Geometry
             _y /= l;
             _z /= l;
             return true;
-        }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", _x, _y, _z);
         }
     }
 }

@@ -53,9 +53,7 @@ namespace Rhino.UI
 {
     public enum ShowMessageResult
     {
-        None = 0,
         OK = 1,
-        Cancel = 2,
     }
 
     /// <summary>Message boxes: no window here, the text goes to standard output.</summary>

@@ -45,7 +45,7 @@ namespace Rhino.Geometry
             _z = Vector3d.Cross(_x, _y).Unit();
         }
 
-        internal Plane(Point3d origin, Vector3d xAxis, Vector3d yAxis, Vector3d zAxis, bool exact)
+        internal Plane(Point3d origin, Vector3d xAxis, Vector3d yAxis, Vector3d zAxis)
         {
             _origin = origin;
             _x = xAxis;
@@ -53,7 +53,7 @@ namespace Rhino.Geometry
             _z = zAxis;
         }
 
-        public static Plane WorldXY => new Plane(Point3d.Origin, Vector3d.XAxis, Vector3d.YAxis, Vector3d.ZAxis, true);
+        public static Plane WorldXY => new Plane(Point3d.Origin, Vector3d.XAxis, Vector3d.YAxis, Vector3d.ZAxis);
 
         public Point3d Origin
         {

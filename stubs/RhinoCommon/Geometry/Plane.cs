@@ -24,7 +24,7 @@ namespace Rhino.Geometry
             }
             // X is world X projected into the plane, or world Y when the normal is close to world X.
             Vector3d seed = Math.Abs(_z.X) < 0.9 ? Vector3d.XAxis : Vector3d.YAxis;
-            _x = Vector3d.Subtract(seed, Vector3d.Scale(_z, Vector3d.Multiply(seed, _z))).Unit();
+            _x = Vector3d.Subtract(seed, _z * Vector3d.Multiply(seed, _z)).Unit();
             _y = Vector3d.Cross(_z, _x).Unit();
         }
 
@@ -33,7 +33,7 @@ namespace Rhino.Geometry
         {
             _origin = origin;
             _x = xDirection.Unit();
-            Vector3d y = Vector3d.Subtract(yDirection, Vector3d.Scale(_x, Vector3d.Multiply(yDirection, _x)));
+            Vector3d y = Vector3d.Subtract(yDirection, _x * Vector3d.Multiply(yDirection, _x));
             _y = y.Unit();
             if (_x.SquareLength == 0 || _y.SquareLength == 0 || y.Length <= 1e-12 * Math.Max(1.0, yDirection.Length))
             {

@@ -47,8 +47,6 @@ namespace Rhino.Geometry
 
         internal static Vector3d Subtract(Vector3d a, Vector3d b) => new Vector3d(a._x - b._x, a._y - b._y, a._z - b._z);
 
-        internal static Vector3d Scale(Vector3d a, double t) => new Vector3d(a._x * t, a._y * t, a._z * t);
-
         /// <summary>Unit copy, or the zero vector when this one is zero.</summary>
         internal Vector3d Unit()
         {

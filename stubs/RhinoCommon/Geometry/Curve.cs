@@ -63,7 +63,7 @@ namespace Rhino.Geometry
 
         // ------------------------------------------------------------------ GeometryBase
 
-        public override GeometryBase Duplicate() => new PolylineCurve(_vertices);
+        public override GeometryBase Duplicate() => CreateSimilar(_vertices);
 
         public override bool Transform(Transform xform)
         {

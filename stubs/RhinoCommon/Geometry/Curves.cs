@@ -26,8 +26,6 @@ namespace Rhino.Geometry
 
         /// <summary>The vertices.</summary>
         public Polyline ToPolyline() => new Polyline(Vertices);
-
-        public override GeometryBase Duplicate() => new PolylineCurve(Vertices);
     }
 
     /// <summary>A NURBS curve; here always degree 1, its control points are its vertices.</summary>
@@ -41,8 +39,6 @@ namespace Rhino.Geometry
         public Rhino.Geometry.Collections.NurbsCurvePointList Points => new Rhino.Geometry.Collections.NurbsCurvePointList(this);
 
         internal override Curve CreateSimilar(IEnumerable<Point3d> points) => new NurbsCurve(points);
-
-        public override GeometryBase Duplicate() => new NurbsCurve(Vertices);
     }
 
     /// <summary>A straight curve from one point to another.</summary>

@@ -417,23 +417,21 @@ namespace Rhino.Geometry.BrepKernel
             return res;
         }
 
-        static void CollectOuters(PolyPathBase node, List<(List<P2>, List<List<P2>>)> res)
+        static void CollectOuters(PolyPathD node, List<(List<P2>, List<List<P2>>)> res)
         {
             for (int i = 0; i < node.Count; i++)
             {
-                var child = (PolyPathD)GetChild(node, i);
+                var child = node[i];
                 var outer = child.Polygon.Select(p => new P2(p.x, p.y)).ToList();
                 var holes = new List<List<P2>>();
                 for (int k = 0; k < child.Count; k++)
                 {
-                    var hole = (PolyPathD)GetChild(child, k);
+                    var hole = child[k];
                     holes.Add(hole.Polygon.Select(p => new P2(p.x, p.y)).ToList());
                     CollectOuters(hole, res);
                 }
                 if (outer.Count >= 3) res.Add((outer, holes.Where(h => h.Count >= 3).ToList()));
             }
         }
-
-        static PolyPathBase GetChild(PolyPathBase node, int i) => ((PolyPathD)node)[i];
     }
 }

@@ -558,13 +558,9 @@ namespace Rhino.Geometry
         private static List<BrepFace> ClipFaceBySide(BrepFace f, Frame cut, int side, double tol)
         {
             Frame fr = f.frame;
-            double h0 = cut.Height(fr.O), a = V3.Dot(fr.X, cut.N), b = V3.Dot(fr.Y, cut.N);
-            double g2 = a * a + b * b;
-            if (g2 < 1e-24) return new List<BrepFace>();
-            double gl = Math.Sqrt(g2);
-            P2 p0 = new P2(-h0 * a / g2, -h0 * b / g2);
-            P2 along = new P2(-b / gl, a / gl);
-            P2 across = new P2(a / gl * side, b / gl * side);
+            if (!CutLine(fr, cut, out P2 p0, out P2 along)) return new List<BrepFace>();
+            // Away from the line towards the given side of the cut: along turned a quarter turn clockwise, times side.
+            P2 across = new P2(along.Y * side, -along.X * side);
             double r = 1;
             foreach (var p in f.loops.SelectMany(l => l)) r = Math.Max(r, (fr.Local(p) - p0).Length);
             r = 2 * r + 1;
@@ -577,6 +573,22 @@ namespace Rhino.Geometry
             var tree = new PolyTreeD();
             if (!clipper.Execute(ClipType.Intersection, FillRule.EvenOdd, tree)) return new List<BrepFace>();
             return RegionsToFaces(Poly.Regions(tree), fr, tol);
+        }
+
+        /// <summary>
+        /// Where the plane meets the plane of frame fr, in fr's coordinates: the line through p0 along the unit
+        /// vector dir. False when the two planes are (nearly) parallel.
+        /// </summary>
+        private static bool CutLine(Frame fr, Frame plane, out P2 p0, out P2 dir)
+        {
+            p0 = dir = new P2();
+            double h0 = plane.Height(fr.O), a = V3.Dot(fr.X, plane.N), b = V3.Dot(fr.Y, plane.N);
+            double g2 = a * a + b * b;
+            if (g2 < 1e-24) return false;
+            double gl = Math.Sqrt(g2);
+            p0 = new P2(-h0 * a / g2, -h0 * b / g2);
+            dir = new P2(-b / gl, a / gl);
+            return true;
         }
 
         /// <summary>
@@ -640,12 +652,7 @@ namespace Rhino.Geometry
                 Frame fr = f.frame;
                 V3 dir3 = V3.Cross(fr.N, plane.N);
                 if (dir3.Length < 1e-9) continue; // parallel or coplanar
-                double h0 = plane.Height(fr.O), a = V3.Dot(fr.X, plane.N), b = V3.Dot(fr.Y, plane.N);
-                double g2 = a * a + b * b;
-                if (g2 < 1e-24) continue;
-                double gl = Math.Sqrt(g2);
-                P2 p0 = new P2(-h0 * a / g2, -h0 * b / g2);
-                P2 dir = new P2(-b / gl, a / gl);
+                if (!CutLine(fr, plane, out P2 p0, out P2 dir)) continue;
                 foreach (var (lo, hi) in ClipLine(f, p0, dir))
                 {
                     if (hi - lo <= tol) continue;

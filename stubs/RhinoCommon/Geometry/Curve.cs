@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Clipper2Lib;
+using Rhino.Geometry.BrepKernel;
 
 namespace Rhino.Geometry
 {
@@ -459,16 +460,7 @@ namespace Rhino.Geometry
             if (n < 2) return false;
             Point3d o = _vertices[0];
             // Newell's normal: follows the winding of the vertex loop.
-            double nx = 0, ny = 0, nz = 0;
-            for (int i = 0; i < n; i++)
-            {
-                var p = _vertices[i];
-                var q = _vertices[(i + 1) % n];
-                nx += (p.Y - q.Y) * (p.Z + q.Z);
-                ny += (p.Z - q.Z) * (p.X + q.X);
-                nz += (p.X - q.X) * (p.Y + q.Y);
-            }
-            var normal = new Vector3d(nx, ny, nz);
+            var normal = Poly.Newell(_vertices.Select(V3.Of).ToList()).V;
             double tol = PlanarTolerance();
             if (normal.Length <= 1e-12 * Math.Max(1.0, GetLength() * GetLength()))
             {

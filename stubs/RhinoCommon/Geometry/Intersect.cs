@@ -151,20 +151,20 @@ namespace Rhino.Geometry.Intersect
                         double lo = Math.Max(0, Math.Min(s0, s1)), hi = Math.Min(la, Math.Max(s0, s1));
                         if (hi - lo > Math.Max(overlapTolerance, tol))
                         {
-                            overlaps.Add(new IntersectionEvent(false, a0 + u * lo, i + lo / la, ClosestParam(b, a0 + u * lo)));
+                            overlaps.Add(new IntersectionEvent(false, a0 + u * lo, i + lo / la));
                             overlapSegs.Add((a0 + u * lo, a0 + u * hi));
                         }
                         else if (hi - lo >= -tol)
                         {
                             double s = Math.Max(0, Math.Min(la, 0.5 * (lo + hi)));
                             V3 p = a0 + u * s;
-                            points.Add(new IntersectionEvent(true, p, i + s / la, ClosestParam(b, p)));
+                            points.Add(new IntersectionEvent(true, p, i + s / la));
                         }
                         continue;
                     }
                     SegSeg(a0, a1, b0, b1, out double sa, out double sb);
                     V3 pa = V3.Lerp(a0, a1, sa), pb = V3.Lerp(b0, b1, sb);
-                    if (V3.Dist(pa, pb) <= tol) points.Add(new IntersectionEvent(true, pa, i + sa, j + sb) { pointB = pb });
+                    if (V3.Dist(pa, pb) <= tol) points.Add(new IntersectionEvent(true, pa, i + sa));
                 }
             }
             foreach (var o in overlaps) events.Add(o);
@@ -176,20 +176,6 @@ namespace Rhino.Geometry.Intersect
                 events.Add(p);
             }
             return new CurveIntersections(events.OrderBy(e => e.parameterA).ToList());
-        }
-
-        private static double ClosestParam(List<V3> poly, V3 p)
-        {
-            double best = 0, bd = double.MaxValue;
-            for (int j = 0; j + 1 < poly.Count; j++)
-            {
-                V3 d = poly[j + 1] - poly[j];
-                double l2 = V3.Dot(d, d);
-                double s = l2 > 0 ? Math.Max(0, Math.Min(1, V3.Dot(p - poly[j], d) / l2)) : 0;
-                double dist = V3.Dist(poly[j] + d * s, p);
-                if (dist < bd) { bd = dist; best = j + s; }
-            }
-            return best;
         }
 
         /// <summary>Parameters (0..1) of the closest points of two non-parallel segments.</summary>
@@ -225,16 +211,13 @@ namespace Rhino.Geometry.Intersect
     {
         internal readonly bool isPoint;
         internal readonly V3 pointA;
-        internal V3 pointB;
-        internal readonly double parameterA, parameterB;
+        internal readonly double parameterA;
 
-        internal IntersectionEvent(bool isPoint, V3 pointA, double parameterA, double parameterB)
+        internal IntersectionEvent(bool isPoint, V3 pointA, double parameterA)
         {
             this.isPoint = isPoint;
             this.pointA = pointA;
-            this.pointB = pointA;
             this.parameterA = parameterA;
-            this.parameterB = parameterB;
         }
 
         public bool IsPoint => isPoint;

@@ -22,7 +22,6 @@ namespace Rhino.Geometry.BrepKernel
         public static V3 operator -(V3 a, V3 b) => new V3(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
         public static V3 operator -(V3 a) => new V3(-a.X, -a.Y, -a.Z);
         public static V3 operator *(V3 a, double t) => new V3(a.X * t, a.Y * t, a.Z * t);
-        public static V3 operator *(double t, V3 a) => new V3(a.X * t, a.Y * t, a.Z * t);
         public static double Dot(V3 a, V3 b) => a.X * b.X + a.Y * b.Y + a.Z * b.Z;
         public static V3 Cross(V3 a, V3 b) => new V3(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
         public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
@@ -91,8 +90,8 @@ namespace Rhino.Geometry.BrepKernel
     internal struct Seg
     {
         public V3 A, B;
-        public int Face, Loop, Index;
-        public Seg(V3 a, V3 b, int face, int loop, int index) { A = a; B = b; Face = face; Loop = loop; Index = index; }
+        public int Face, Loop;
+        public Seg(V3 a, V3 b, int face, int loop) { A = a; B = b; Face = face; Loop = loop; }
         public double Length => V3.Dist(A, B);
     }
 

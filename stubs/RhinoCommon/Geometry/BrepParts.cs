@@ -255,7 +255,7 @@ namespace Rhino.Geometry
             {
                 var l = loops[li];
                 for (int i = 0; i < l.Count; i++)
-                    yield return new Seg(l[i], l[(i + 1) % l.Count], faceId, li, i);
+                    yield return new Seg(l[i], l[(i + 1) % l.Count], faceId, li);
             }
         }
     }

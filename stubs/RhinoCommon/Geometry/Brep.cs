@@ -22,8 +22,6 @@ namespace Rhino.Geometry
         /// <summary>Distance tolerance the Brep was made with (edge matching).</summary>
         internal double tolerance = DefaultTolerance;
 
-        private BrepFaceList faceList;
-
         internal Brep()
         {
         }
@@ -49,7 +47,7 @@ namespace Rhino.Geometry
 
         // ---------------------------------------------------------------- lists
 
-        public BrepFaceList Faces => faceList ??= new BrepFaceList(this);
+        public BrepFaceList Faces => new BrepFaceList(this);
 
         /// <summary>Each distinct loop segment once (a segment shared by two faces is one edge).</summary>
         public BrepEdgeList Edges

@@ -75,8 +75,8 @@ namespace Rhino.Geometry
         /// <summary>Rotates the axes in place about <paramref name="axis"/> through the origin.</summary>
         public bool Rotate(double angleRadians, Vector3d axis)
         {
-            if (axis.SquareLength == 0 || !RhinoMath.IsValidDouble(angleRadians)) return false;
             Vector3d x = _x, y = _y, z = _z;
+            // Vector3d.Rotate refuses a bad angle or a zero axis whatever the vector, so x answers for all three.
             if (!x.Rotate(angleRadians, axis)) return false;
             y.Rotate(angleRadians, axis);
             z.Rotate(angleRadians, axis);

@@ -429,19 +429,29 @@ namespace Rhino.Geometry
             return ring;
         }
 
+        /// <summary>
+        /// The curve's distinct vertices in plane coordinates and whether they wind counter-clockwise there;
+        /// false when they enclose no area (relative to the curve's length).
+        /// </summary>
+        private bool TryLocalWinding(Plane plane, out List<Point3d> ring, out bool ccw)
+        {
+            ring = LocalRing(plane);
+            double a2 = SignedArea2(ring);
+            double len = GetLength();
+            ccw = a2 > 0;
+            if (!RhinoMath.IsValidDouble(a2) || Math.Abs(a2) <= 1e-12 * Math.Max(1.0, len * len)) return false;
+            return true;
+        }
+
         /// <summary>Orientation seen in world XY (looking down world Z).</summary>
         public CurveOrientation ClosedCurveOrientation() => ClosedCurveOrientation(Plane.WorldXY);
 
         /// <summary>Orientation relative to the plane's normal: the sign of the signed area in plane coordinates.</summary>
         public CurveOrientation ClosedCurveOrientation(Plane upDirection)
         {
-            if (!IsClosed || !upDirection.IsValid) return CurveOrientation.Undefined;
-            var ring = LocalRing(upDirection);
-            double a2 = SignedArea2(ring);
-            double len = GetLength();
-            if (!RhinoMath.IsValidDouble(a2) || Math.Abs(a2) <= 1e-12 * Math.Max(1.0, len * len))
+            if (!IsClosed || !upDirection.IsValid || !TryLocalWinding(upDirection, out _, out bool ccw))
                 return CurveOrientation.Undefined;
-            return a2 > 0 ? CurveOrientation.CounterClockwise : CurveOrientation.Clockwise;
+            return ccw ? CurveOrientation.CounterClockwise : CurveOrientation.Clockwise;
         }
 
         /// <summary>Tolerance for planarity tests, relative to the curve's size.</summary>
@@ -547,12 +557,8 @@ namespace Rhino.Geometry
             try
             {
                 if (!IsClosed || !plane.IsValid || !RhinoMath.IsValidDouble(distance)) return none;
-                var ring = LocalRing(plane);
-                if (ring.Count < 3) return none;
-                double a2 = SignedArea2(ring);
-                double len = GetLength();
-                if (!RhinoMath.IsValidDouble(a2) || Math.Abs(a2) <= 1e-12 * Math.Max(1.0, len * len)) return none;
-                bool ccw = a2 > 0;
+                // IsClosed means four points or more, so the ring has at least three.
+                if (!TryLocalWinding(plane, out var ring, out bool ccw)) return none;
                 double z = ring.Average(p => p.Z);
 
                 double maxAbs = Math.Abs(distance);

@@ -255,17 +255,22 @@ namespace Rhino.Geometry
             return false;
         }
 
-        private static List<List<int>> Components(IList<BrepFace> fs, double tol)
+        /// <summary>The indices 0 … n − 1 in connected groups, where linked(i, j) (i &lt; j) joins i and j.</summary>
+        private static List<List<int>> Groups(int n, Func<int, int, bool> linked)
         {
-            int n = fs.Count;
             var parent = Enumerable.Range(0, n).ToArray();
             int Find(int x) { while (parent[x] != x) x = parent[x] = parent[parent[x]]; return x; }
-            var boxes = fs.Select(f => FaceBox(f, tol)).ToList();
             for (int i = 0; i < n; i++)
                 for (int j = i + 1; j < n; j++)
-                    if (Find(i) != Find(j) && BoxesTouch(boxes[i], boxes[j]) && ShareEdge(fs[i], fs[j], tol, out _))
+                    if (Find(i) != Find(j) && linked(i, j))
                         parent[Find(i)] = Find(j);
             return Enumerable.Range(0, n).GroupBy(Find).Select(g => g.ToList()).ToList();
+        }
+
+        private static List<List<int>> Components(IList<BrepFace> fs, double tol)
+        {
+            var boxes = fs.Select(f => FaceBox(f, tol)).ToList();
+            return Groups(fs.Count, (i, j) => BoxesTouch(boxes[i], boxes[j]) && ShareEdge(fs[i], fs[j], tol, out _));
         }
 
         /// <summary>
@@ -329,24 +334,16 @@ namespace Rhino.Geometry
             if (brepsToJoin == null) return new Brep[0];
             double tol = Math.Max(tolerance, 1e-9);
             var list = brepsToJoin.Where(b => b != null && b.faces.Count > 0).ToList();
-            int n = list.Count;
-            var parent = Enumerable.Range(0, n).ToArray();
-            int Find(int x) { while (parent[x] != x) x = parent[x] = parent[parent[x]]; return x; }
             var boxes = list.Select(b => b.faces.Select(f => FaceBox(f, tol)).ToList()).ToList();
-            for (int i = 0; i < n; i++)
+            bool Shared(int i, int j)
             {
-                for (int j = i + 1; j < n; j++)
-                {
-                    if (Find(i) == Find(j)) continue;
-                    bool shared = false;
-                    for (int a = 0; a < list[i].faces.Count && !shared; a++)
-                        for (int b = 0; b < list[j].faces.Count && !shared; b++)
-                            shared = BoxesTouch(boxes[i][a], boxes[j][b]) && ShareEdge(list[i].faces[a], list[j].faces[b], tol, out _);
-                    if (shared) parent[Find(i)] = Find(j);
-                }
+                for (int a = 0; a < list[i].faces.Count; a++)
+                    for (int b = 0; b < list[j].faces.Count; b++)
+                        if (BoxesTouch(boxes[i][a], boxes[j][b]) && ShareEdge(list[i].faces[a], list[j].faces[b], tol, out _)) return true;
+                return false;
             }
             var result = new List<Brep>();
-            foreach (var group in Enumerable.Range(0, n).GroupBy(Find))
+            foreach (var group in Groups(list.Count, Shared))
             {
                 var members = group.Select(k => list[k]).ToList();
                 var joined = FromFaces(members.SelectMany(b => b.faces.Select(f => f.Copy())), Math.Max(tol, members.Max(b => b.tolerance)));

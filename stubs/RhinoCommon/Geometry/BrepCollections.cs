@@ -53,34 +53,19 @@ namespace Rhino.Geometry.Collections
         public Surface this[int index] => brep.faces[index];
     }
 
-    /// <summary>The loops of a face, outer loop first.</summary>
+    /// <summary>The loops of a face, outer loop first (a face keeps the loops it was made with).</summary>
     public class BrepLoopList : IEnumerable<BrepLoop>
     {
-        private readonly BrepFace face;
-        private readonly List<BrepLoop> cache = new List<BrepLoop>();
+        private readonly List<BrepLoop> loops = new List<BrepLoop>();
 
-        internal BrepLoopList(BrepFace face) { this.face = face; }
-
-        internal BrepLoop this[int index]
+        internal BrepLoopList(BrepFace face)
         {
-            get
-            {
-                Sync();
-                return cache[index];
-            }
+            for (int i = 0; i < face.loops.Count; i++) loops.Add(new BrepLoop(face, i));
         }
 
-        private void Sync()
-        {
-            while (cache.Count < face.loops.Count) cache.Add(new BrepLoop(face, cache.Count));
-            while (cache.Count > face.loops.Count) cache.RemoveAt(cache.Count - 1);
-        }
+        internal BrepLoop this[int index] => loops[index];
 
-        public IEnumerator<BrepLoop> GetEnumerator()
-        {
-            Sync();
-            return new List<BrepLoop>(cache).GetEnumerator();
-        }
+        public IEnumerator<BrepLoop> GetEnumerator() => loops.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }

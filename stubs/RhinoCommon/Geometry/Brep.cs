@@ -22,8 +22,6 @@ namespace Rhino.Geometry
         /// <summary>Distance tolerance the Brep was made with (edge matching).</summary>
         internal double tolerance = DefaultTolerance;
 
-        private BrepFaceList faceList;
-
         internal Brep()
         {
         }
@@ -49,7 +47,7 @@ namespace Rhino.Geometry
 
         // ---------------------------------------------------------------- lists
 
-        public BrepFaceList Faces => faceList ??= new BrepFaceList(this);
+        public BrepFaceList Faces => new BrepFaceList(this);
 
         /// <summary>Each distinct loop segment once (a segment shared by two faces is one edge).</summary>
         public BrepEdgeList Edges
@@ -212,7 +210,7 @@ namespace Rhino.Geometry
         public bool ClosestPoint(Point3d testPoint, out Point3d closestPoint, out ComponentIndex ci, out double s, out double t, double maximumDistance, out Vector3d normal)
         {
             closestPoint = testPoint;
-            ci = new ComponentIndex(0, -1);
+            ci = new ComponentIndex();
             s = t = 0;
             normal = Vector3d.Zero;
             V3 p = V3.Of(testPoint);
@@ -228,7 +226,6 @@ namespace Rhino.Geometry
             if (best == null) return false;
             if (maximumDistance > 0 && bestD > maximumDistance) return false;
             closestPoint = bestPt.P;
-            ci = new ComponentIndex(3, best.index); // 3: a Brep face, as RhinoCommon numbers component types
             best.WorldToUV(bestPt, out s, out t);
             normal = best.frame.N.V;
             return true;
@@ -258,17 +255,22 @@ namespace Rhino.Geometry
             return false;
         }
 
-        private static List<List<int>> Components(IList<BrepFace> fs, double tol)
+        /// <summary>The indices 0 … n − 1 in connected groups, where linked(i, j) (i &lt; j) joins i and j.</summary>
+        private static List<List<int>> Groups(int n, Func<int, int, bool> linked)
         {
-            int n = fs.Count;
             var parent = Enumerable.Range(0, n).ToArray();
             int Find(int x) { while (parent[x] != x) x = parent[x] = parent[parent[x]]; return x; }
-            var boxes = fs.Select(f => FaceBox(f, tol)).ToList();
             for (int i = 0; i < n; i++)
                 for (int j = i + 1; j < n; j++)
-                    if (Find(i) != Find(j) && BoxesTouch(boxes[i], boxes[j]) && ShareEdge(fs[i], fs[j], tol, out _))
+                    if (Find(i) != Find(j) && linked(i, j))
                         parent[Find(i)] = Find(j);
             return Enumerable.Range(0, n).GroupBy(Find).Select(g => g.ToList()).ToList();
+        }
+
+        private static List<List<int>> Components(IList<BrepFace> fs, double tol)
+        {
+            var boxes = fs.Select(f => FaceBox(f, tol)).ToList();
+            return Groups(fs.Count, (i, j) => BoxesTouch(boxes[i], boxes[j]) && ShareEdge(fs[i], fs[j], tol, out _));
         }
 
         /// <summary>
@@ -332,24 +334,16 @@ namespace Rhino.Geometry
             if (brepsToJoin == null) return new Brep[0];
             double tol = Math.Max(tolerance, 1e-9);
             var list = brepsToJoin.Where(b => b != null && b.faces.Count > 0).ToList();
-            int n = list.Count;
-            var parent = Enumerable.Range(0, n).ToArray();
-            int Find(int x) { while (parent[x] != x) x = parent[x] = parent[parent[x]]; return x; }
             var boxes = list.Select(b => b.faces.Select(f => FaceBox(f, tol)).ToList()).ToList();
-            for (int i = 0; i < n; i++)
+            bool Shared(int i, int j)
             {
-                for (int j = i + 1; j < n; j++)
-                {
-                    if (Find(i) == Find(j)) continue;
-                    bool shared = false;
-                    for (int a = 0; a < list[i].faces.Count && !shared; a++)
-                        for (int b = 0; b < list[j].faces.Count && !shared; b++)
-                            shared = BoxesTouch(boxes[i][a], boxes[j][b]) && ShareEdge(list[i].faces[a], list[j].faces[b], tol, out _);
-                    if (shared) parent[Find(i)] = Find(j);
-                }
+                for (int a = 0; a < list[i].faces.Count; a++)
+                    for (int b = 0; b < list[j].faces.Count; b++)
+                        if (BoxesTouch(boxes[i][a], boxes[j][b]) && ShareEdge(list[i].faces[a], list[j].faces[b], tol, out _)) return true;
+                return false;
             }
             var result = new List<Brep>();
-            foreach (var group in Enumerable.Range(0, n).GroupBy(Find))
+            foreach (var group in Groups(list.Count, Shared))
             {
                 var members = group.Select(k => list[k]).ToList();
                 var joined = FromFaces(members.SelectMany(b => b.faces.Select(f => f.Copy())), Math.Max(tol, members.Max(b => b.tolerance)));
@@ -559,13 +553,9 @@ namespace Rhino.Geometry
         private static List<BrepFace> ClipFaceBySide(BrepFace f, Frame cut, int side, double tol)
         {
             Frame fr = f.frame;
-            double h0 = cut.Height(fr.O), a = V3.Dot(fr.X, cut.N), b = V3.Dot(fr.Y, cut.N);
-            double g2 = a * a + b * b;
-            if (g2 < 1e-24) return new List<BrepFace>();
-            double gl = Math.Sqrt(g2);
-            P2 p0 = new P2(-h0 * a / g2, -h0 * b / g2);
-            P2 along = new P2(-b / gl, a / gl);
-            P2 across = new P2(a / gl * side, b / gl * side);
+            if (!CutLine(fr, cut, out P2 p0, out P2 along)) return new List<BrepFace>();
+            // Away from the line towards the given side of the cut: along turned a quarter turn clockwise, times side.
+            P2 across = new P2(along.Y * side, -along.X * side);
             double r = 1;
             foreach (var p in f.loops.SelectMany(l => l)) r = Math.Max(r, (fr.Local(p) - p0).Length);
             r = 2 * r + 1;
@@ -578,6 +568,22 @@ namespace Rhino.Geometry
             var tree = new PolyTreeD();
             if (!clipper.Execute(ClipType.Intersection, FillRule.EvenOdd, tree)) return new List<BrepFace>();
             return RegionsToFaces(Poly.Regions(tree), fr, tol);
+        }
+
+        /// <summary>
+        /// Where the plane meets the plane of frame fr, in fr's coordinates: the line through p0 along the unit
+        /// vector dir. False when the two planes are (nearly) parallel.
+        /// </summary>
+        private static bool CutLine(Frame fr, Frame plane, out P2 p0, out P2 dir)
+        {
+            p0 = dir = new P2();
+            double h0 = plane.Height(fr.O), a = V3.Dot(fr.X, plane.N), b = V3.Dot(fr.Y, plane.N);
+            double g2 = a * a + b * b;
+            if (g2 < 1e-24) return false;
+            double gl = Math.Sqrt(g2);
+            p0 = new P2(-h0 * a / g2, -h0 * b / g2);
+            dir = new P2(-b / gl, a / gl);
+            return true;
         }
 
         /// <summary>
@@ -641,12 +647,7 @@ namespace Rhino.Geometry
                 Frame fr = f.frame;
                 V3 dir3 = V3.Cross(fr.N, plane.N);
                 if (dir3.Length < 1e-9) continue; // parallel or coplanar
-                double h0 = plane.Height(fr.O), a = V3.Dot(fr.X, plane.N), b = V3.Dot(fr.Y, plane.N);
-                double g2 = a * a + b * b;
-                if (g2 < 1e-24) continue;
-                double gl = Math.Sqrt(g2);
-                P2 p0 = new P2(-h0 * a / g2, -h0 * b / g2);
-                P2 dir = new P2(-b / gl, a / gl);
+                if (!CutLine(fr, plane, out P2 p0, out P2 dir)) continue;
                 foreach (var (lo, hi) in ClipLine(f, p0, dir))
                 {
                     if (hi - lo <= tol) continue;

@@ -22,14 +22,12 @@ namespace Rhino.Geometry.BrepKernel
         public static V3 operator -(V3 a, V3 b) => new V3(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
         public static V3 operator -(V3 a) => new V3(-a.X, -a.Y, -a.Z);
         public static V3 operator *(V3 a, double t) => new V3(a.X * t, a.Y * t, a.Z * t);
-        public static V3 operator *(double t, V3 a) => new V3(a.X * t, a.Y * t, a.Z * t);
         public static double Dot(V3 a, V3 b) => a.X * b.X + a.Y * b.Y + a.Z * b.Z;
         public static V3 Cross(V3 a, V3 b) => new V3(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
         public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
         public V3 Unit { get { double l = Length; return l > 1e-300 ? this * (1.0 / l) : new V3(0, 0, 0); } }
         public static double Dist(V3 a, V3 b) => (a - b).Length;
         public static V3 Lerp(V3 a, V3 b, double t) => a + (b - a) * t;
-        public override string ToString() => $"({X:0.###},{Y:0.###},{Z:0.###})";
     }
 
     internal struct P2
@@ -92,8 +90,8 @@ namespace Rhino.Geometry.BrepKernel
     internal struct Seg
     {
         public V3 A, B;
-        public int Face, Loop, Index;
-        public Seg(V3 a, V3 b, int face, int loop, int index) { A = a; B = b; Face = face; Loop = loop; Index = index; }
+        public int Face, Loop;
+        public Seg(V3 a, V3 b, int face, int loop) { A = a; B = b; Face = face; Loop = loop; }
         public double Length => V3.Dist(A, B);
     }
 
@@ -418,23 +416,21 @@ namespace Rhino.Geometry.BrepKernel
             return res;
         }
 
-        static void CollectOuters(PolyPathBase node, List<(List<P2>, List<List<P2>>)> res)
+        static void CollectOuters(PolyPathD node, List<(List<P2>, List<List<P2>>)> res)
         {
             for (int i = 0; i < node.Count; i++)
             {
-                var child = (PolyPathD)GetChild(node, i);
+                var child = node[i];
                 var outer = child.Polygon.Select(p => new P2(p.x, p.y)).ToList();
                 var holes = new List<List<P2>>();
                 for (int k = 0; k < child.Count; k++)
                 {
-                    var hole = (PolyPathD)GetChild(child, k);
+                    var hole = child[k];
                     holes.Add(hole.Polygon.Select(p => new P2(p.x, p.y)).ToList());
                     CollectOuters(hole, res);
                 }
                 if (outer.Count >= 3) res.Add((outer, holes.Where(h => h.Count >= 3).ToList()));
             }
         }
-
-        static PolyPathBase GetChild(PolyPathBase node, int i) => ((PolyPathD)node)[i];
     }
 }

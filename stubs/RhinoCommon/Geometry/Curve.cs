@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Clipper2Lib;
+using Rhino.Geometry.BrepKernel;
 
 namespace Rhino.Geometry
 {
@@ -63,7 +64,7 @@ namespace Rhino.Geometry
 
         // ------------------------------------------------------------------ GeometryBase
 
-        public override GeometryBase Duplicate() => new PolylineCurve(_vertices);
+        public override GeometryBase Duplicate() => CreateSimilar(_vertices);
 
         public override bool Transform(Transform xform)
         {
@@ -428,19 +429,29 @@ namespace Rhino.Geometry
             return ring;
         }
 
+        /// <summary>
+        /// The curve's distinct vertices in plane coordinates and whether they wind counter-clockwise there;
+        /// false when they enclose no area (relative to the curve's length).
+        /// </summary>
+        private bool TryLocalWinding(Plane plane, out List<Point3d> ring, out bool ccw)
+        {
+            ring = LocalRing(plane);
+            double a2 = SignedArea2(ring);
+            double len = GetLength();
+            ccw = a2 > 0;
+            if (!RhinoMath.IsValidDouble(a2) || Math.Abs(a2) <= 1e-12 * Math.Max(1.0, len * len)) return false;
+            return true;
+        }
+
         /// <summary>Orientation seen in world XY (looking down world Z).</summary>
         public CurveOrientation ClosedCurveOrientation() => ClosedCurveOrientation(Plane.WorldXY);
 
         /// <summary>Orientation relative to the plane's normal: the sign of the signed area in plane coordinates.</summary>
         public CurveOrientation ClosedCurveOrientation(Plane upDirection)
         {
-            if (!IsClosed || !upDirection.IsValid) return CurveOrientation.Undefined;
-            var ring = LocalRing(upDirection);
-            double a2 = SignedArea2(ring);
-            double len = GetLength();
-            if (!RhinoMath.IsValidDouble(a2) || Math.Abs(a2) <= 1e-12 * Math.Max(1.0, len * len))
+            if (!IsClosed || !upDirection.IsValid || !TryLocalWinding(upDirection, out _, out bool ccw))
                 return CurveOrientation.Undefined;
-            return a2 > 0 ? CurveOrientation.CounterClockwise : CurveOrientation.Clockwise;
+            return ccw ? CurveOrientation.CounterClockwise : CurveOrientation.Clockwise;
         }
 
         /// <summary>Tolerance for planarity tests, relative to the curve's size.</summary>
@@ -459,16 +470,7 @@ namespace Rhino.Geometry
             if (n < 2) return false;
             Point3d o = _vertices[0];
             // Newell's normal: follows the winding of the vertex loop.
-            double nx = 0, ny = 0, nz = 0;
-            for (int i = 0; i < n; i++)
-            {
-                var p = _vertices[i];
-                var q = _vertices[(i + 1) % n];
-                nx += (p.Y - q.Y) * (p.Z + q.Z);
-                ny += (p.Z - q.Z) * (p.X + q.X);
-                nz += (p.X - q.X) * (p.Y + q.Y);
-            }
-            var normal = new Vector3d(nx, ny, nz);
+            var normal = Poly.Newell(_vertices.Select(V3.Of).ToList()).V;
             double tol = PlanarTolerance();
             if (normal.Length <= 1e-12 * Math.Max(1.0, GetLength() * GetLength()))
             {
@@ -555,12 +557,8 @@ namespace Rhino.Geometry
             try
             {
                 if (!IsClosed || !plane.IsValid || !RhinoMath.IsValidDouble(distance)) return none;
-                var ring = LocalRing(plane);
-                if (ring.Count < 3) return none;
-                double a2 = SignedArea2(ring);
-                double len = GetLength();
-                if (!RhinoMath.IsValidDouble(a2) || Math.Abs(a2) <= 1e-12 * Math.Max(1.0, len * len)) return none;
-                bool ccw = a2 > 0;
+                // IsClosed means four points or more, so the ring has at least three.
+                if (!TryLocalWinding(plane, out var ring, out bool ccw)) return none;
                 double z = ring.Average(p => p.Z);
 
                 double maxAbs = Math.Abs(distance);

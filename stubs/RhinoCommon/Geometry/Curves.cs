@@ -26,8 +26,6 @@ namespace Rhino.Geometry
 
         /// <summary>The vertices.</summary>
         public Polyline ToPolyline() => new Polyline(Vertices);
-
-        public override GeometryBase Duplicate() => new PolylineCurve(Vertices);
     }
 
     /// <summary>A NURBS curve; here always degree 1, its control points are its vertices.</summary>
@@ -41,8 +39,6 @@ namespace Rhino.Geometry
         public Rhino.Geometry.Collections.NurbsCurvePointList Points => new Rhino.Geometry.Collections.NurbsCurvePointList(this);
 
         internal override Curve CreateSimilar(IEnumerable<Point3d> points) => new NurbsCurve(points);
-
-        public override GeometryBase Duplicate() => new NurbsCurve(Vertices);
     }
 
     /// <summary>A straight curve from one point to another.</summary>
@@ -78,13 +74,6 @@ namespace Rhino.Geometry
         /// <summary>An empty polycurve; segments are added with Append.</summary>
         public PolyCurve() : base()
         {
-        }
-
-        /// <summary>Concatenates the segments (a segment's first point is not repeated when it is the previous end).</summary>
-        internal PolyCurve(IEnumerable<Curve> segments) : base()
-        {
-            if (segments == null) return;
-            foreach (var s in segments) Append(s);
         }
 
         /// <summary>Adds a copy of the curve as the last segment; false for a null or empty curve.</summary>
@@ -144,8 +133,6 @@ namespace Rhino.Geometry
         {
             _points = collection == null ? new List<Point3d>() : new List<Point3d>(collection);
         }
-
-        internal int Count => _points.Count;
 
         /// <summary>Appends a point (re-adding point 0 closes the outline).</summary>
         public void Add(Point3d item) => _points.Add(item);

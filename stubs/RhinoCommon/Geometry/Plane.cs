@@ -24,7 +24,7 @@ namespace Rhino.Geometry
             }
             // X is world X projected into the plane, or world Y when the normal is close to world X.
             Vector3d seed = Math.Abs(_z.X) < 0.9 ? Vector3d.XAxis : Vector3d.YAxis;
-            _x = Vector3d.Subtract(seed, Vector3d.Scale(_z, Vector3d.Multiply(seed, _z))).Unit();
+            _x = Vector3d.Subtract(seed, _z * Vector3d.Multiply(seed, _z)).Unit();
             _y = Vector3d.Cross(_z, _x).Unit();
         }
 
@@ -33,7 +33,7 @@ namespace Rhino.Geometry
         {
             _origin = origin;
             _x = xDirection.Unit();
-            Vector3d y = Vector3d.Subtract(yDirection, Vector3d.Scale(_x, Vector3d.Multiply(yDirection, _x)));
+            Vector3d y = Vector3d.Subtract(yDirection, _x * Vector3d.Multiply(yDirection, _x));
             _y = y.Unit();
             if (_x.SquareLength == 0 || _y.SquareLength == 0 || y.Length <= 1e-12 * Math.Max(1.0, yDirection.Length))
             {
@@ -45,7 +45,7 @@ namespace Rhino.Geometry
             _z = Vector3d.Cross(_x, _y).Unit();
         }
 
-        internal Plane(Point3d origin, Vector3d xAxis, Vector3d yAxis, Vector3d zAxis, bool exact)
+        internal Plane(Point3d origin, Vector3d xAxis, Vector3d yAxis, Vector3d zAxis)
         {
             _origin = origin;
             _x = xAxis;
@@ -53,7 +53,7 @@ namespace Rhino.Geometry
             _z = zAxis;
         }
 
-        public static Plane WorldXY => new Plane(Point3d.Origin, Vector3d.XAxis, Vector3d.YAxis, Vector3d.ZAxis, true);
+        public static Plane WorldXY => new Plane(Point3d.Origin, Vector3d.XAxis, Vector3d.YAxis, Vector3d.ZAxis);
 
         public Point3d Origin
         {
@@ -75,8 +75,8 @@ namespace Rhino.Geometry
         /// <summary>Rotates the axes in place about <paramref name="axis"/> through the origin.</summary>
         public bool Rotate(double angleRadians, Vector3d axis)
         {
-            if (axis.SquareLength == 0 || !RhinoMath.IsValidDouble(angleRadians)) return false;
             Vector3d x = _x, y = _y, z = _z;
+            // Vector3d.Rotate refuses a bad angle or a zero axis whatever the vector, so x answers for all three.
             if (!x.Rotate(angleRadians, axis)) return false;
             y.Rotate(angleRadians, axis);
             z.Rotate(angleRadians, axis);
@@ -104,10 +104,5 @@ namespace Rhino.Geometry
 
         /// <summary>Signed distance of a point from the plane along Z.</summary>
         internal double DistanceTo(Point3d p) => Vector3d.Multiply(p - _origin, _z);
-
-        public override string ToString()
-        {
-            return "Origin=" + _origin + " X=" + _x + " Y=" + _y + " Z=" + _z;
-        }
     }
 }

@@ -1,6 +1,5 @@
 // Part of the stand-in of RhinoCommon (Rhino's SDK) for this plug-in: Interval, Line, Rectangle3d, ComponentIndex, ControlPoint.
 using System;
-using System.Globalization;
 
 namespace Rhino.Geometry
 {
@@ -34,8 +33,6 @@ namespace Rhino.Geometry
 
         /// <summary>True when a is shorter than b.</summary>
         public static bool operator <(Interval a, Interval b) => a.Length < b.Length;
-
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{0},{1}", _t0, _t1);
     }
 
     /// <summary>A straight segment From → To (value type).</summary>
@@ -69,12 +66,6 @@ namespace Rhino.Geometry
             _y = height;
         }
 
-        internal Plane Plane => _plane;
-
-        internal Interval X => _x;
-
-        internal Interval Y => _y;
-
         /// <summary>Closed degree-1 outline of 5 points, counter-clockwise in the plane.</summary>
         public NurbsCurve ToNurbsCurve()
         {
@@ -92,21 +83,9 @@ namespace Rhino.Geometry
         }
     }
 
-    /// <summary>Which part of a Brep or other geometry something refers to (value type).</summary>
+    /// <summary>Which part of a Brep or other geometry something refers to (value type; the callers only receive it, nothing reads it).</summary>
     public struct ComponentIndex
     {
-        private int _type;
-        private int _index;
-
-        internal ComponentIndex(int type, int index)
-        {
-            _type = type;
-            _index = index;
-        }
-
-        internal int ComponentIndexType => _type;
-
-        internal int Index => _index;
     }
 
     /// <summary>A control point of a NurbsCurve (value type).</summary>

@@ -1,6 +1,5 @@
 // Part of the stand-in of RhinoCommon (Rhino's SDK) for this plug-in: Vector3d.
 using System;
-using System.Globalization;
 
 namespace Rhino.Geometry
 {
@@ -38,8 +37,6 @@ namespace Rhino.Geometry
 
         internal double SquareLength => _x * _x + _y * _y + _z * _z;
 
-        internal bool IsTiny(double tolerance = 1e-12) => Length <= tolerance;
-
         /// <summary>Dot product.</summary>
         public static double Multiply(Vector3d a, Vector3d b) => a._x * b._x + a._y * b._y + a._z * b._z;
 
@@ -48,11 +45,7 @@ namespace Rhino.Geometry
             return new Vector3d(a._y * b._z - a._z * b._y, a._z * b._x - a._x * b._z, a._x * b._y - a._y * b._x);
         }
 
-        internal static Vector3d Add(Vector3d a, Vector3d b) => new Vector3d(a._x + b._x, a._y + b._y, a._z + b._z);
-
         internal static Vector3d Subtract(Vector3d a, Vector3d b) => new Vector3d(a._x - b._x, a._y - b._y, a._z - b._z);
-
-        internal static Vector3d Scale(Vector3d a, double t) => new Vector3d(a._x * t, a._y * t, a._z * t);
 
         /// <summary>Unit copy, or the zero vector when this one is zero.</summary>
         internal Vector3d Unit()
@@ -105,11 +98,6 @@ namespace Rhino.Geometry
             _y /= l;
             _z /= l;
             return true;
-        }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", _x, _y, _z);
         }
     }
 }

@@ -107,7 +107,7 @@ namespace ValneRen.Tests
             var board = Tilt(Boards.Board(600, 400, 18), 30, 20, new Point3d(500, -200, 700));
             BrepAlignment.FastOrientToXY(board);
             var box = board.GetBoundingBox(true);
-            Near(18, box.Max.Z - box.Min.Z);
+            Near(new[] { 0, 18.0 }, new[] { box.Min.Z, box.Max.Z });
             var onXY = Enumerable.Range(0, board.Faces.Count).Select(board.Faces.ExtractFace).Single(f => Math.Abs(f.GetBoundingBox(true).Center.Z) < 1e-6 && Math.Abs(Sizes(f.GetBoundingBox(true))[2]) < 1e-6);
             Near(600 * 400, onXY.GetArea());
             var center = AreaMassProperties.Compute(onXY).Centroid;

@@ -525,8 +525,8 @@ namespace VelleNor.Engine
             BrepFace face = srf.Faces[0];
             Point3d dummyP = face.GetBoundingBox(true).Center;
             Vector3d dummyV = face.NormalAt(0.5, 0.5);
-            // The face normal is turned so that it points out of the part unless the face
-            // orientation is reversed. The plane's Z then points away from the material.
+            // The surface normal is turned so that it points into the part (on a reversed face it
+            // already does). The plane's Z then points into the material, which ends above XY.
             if (!face.OrientationIsReversed) // 内向きだったら反転。
             {
                 dummyV *= -1;

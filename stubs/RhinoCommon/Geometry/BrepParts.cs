@@ -33,10 +33,10 @@ namespace Rhino.Geometry
     /// point; the outer loop winds counter-clockwise about the face normal, holes clockwise.
     /// </summary>
     /// <remarks>
-    /// Normal convention of the stand-in: NormalAt/FrameAt/TryGetPlane give the face normal (the outer
-    /// loop's winding normal, outward on a solid built with outward windings) and OrientationIsReversed is
-    /// true. Callers that flip NormalAt when OrientationIsReversed is false (BrepAlignment) therefore keep
-    /// the outward normal, which is what their comments expect.
+    /// Normal convention, as in Rhino: NormalAt/FrameAt/TryGetPlane give the surface normal, and
+    /// OrientationIsReversed tells whether the face's own normal is the opposite of it. A stand-in face's
+    /// surface is built from its outer loop, so the two agree (false): the normal is the loop's winding
+    /// normal, outward on a solid built with outward windings.
     /// </remarks>
     public class BrepFace : Surface
     {
@@ -79,8 +79,8 @@ namespace Rhino.Geometry
         /// <summary>The Brep this face belongs to.</summary>
         public Brep Brep => owner;
 
-        /// <summary>See the class remarks: true, so that the face normal equals NormalAt after the callers' flip rule.</summary>
-        public bool OrientationIsReversed => true;
+        /// <summary>See the class remarks: false, the face normal is NormalAt.</summary>
+        public bool OrientationIsReversed => false;
 
         public BrepLoop OuterLoop => Loops[0];
 

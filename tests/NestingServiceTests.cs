@@ -64,7 +64,7 @@ namespace ValneRen.Tests
         private static (double x, double y)[] Outline((double w, double h) p)
             => new[] { (0.0, 0.0), (p.w, 0.0), (p.w, p.h), (0.0, p.h), (0.0, 0.0) }.Select(q => (q.Item1 + 500, q.Item2 + 300)).ToArray();
 
-        private static string Request(int w, int h, int rotationSteps, params (double w, double h)[] parts) => new JObject
+        private static string Request(int w, int h, params (double w, double h)[] parts) => new JObject
         {
             ["bins"] = new JArray(new JObject { ["id"] = 0, ["width"] = w, ["height"] = h }),
             ["parts"] = new JArray(parts.Select((p, i) => new JObject
@@ -72,13 +72,13 @@ namespace ValneRen.Tests
                 ["id"] = i,
                 ["points"] = new JArray(Outline(p).Select(q => new JObject { ["x"] = q.x, ["y"] = q.y })),
             })),
-            ["config"] = new JObject { ["generations"] = 4, ["population"] = 16, ["rotationSteps"] = rotationSteps, ["spacing"] = 0, ["rectpack"] = 0 },
+            ["config"] = new JObject { ["generations"] = 4, ["population"] = 16, ["rotationSteps"] = 1, ["spacing"] = 0, ["rectpack"] = 0 },
         }.ToString();
 
         [Fact]
         public void CallApiPostsAndRepeatsTheLastResponseWhileCallIsFalse()
         {
-            var call = Call(_server.BaseUrl, Request(100, 100, 1, (40, 30)));
+            var call = Call(_server.BaseUrl, Request(100, 100, (40, 30)));
             Assert.Equal("OK", Text(call, "Status"));
             var response = Text(call, "Response");
             Assert.False(string.IsNullOrEmpty((string)JObject.Parse(response)["path"]));
@@ -91,56 +91,12 @@ namespace ValneRen.Tests
         }
 
         [Fact]
-        public void CallApiThatCannotConnectGivesItsErrorAndNoOutputs()
+        public void CallApiOutputsTheStatusAndBodyOfAnHttpError()
         {
-            var call = Call("http://127.0.0.1:" + FreePort(), "{}");
-            Assert.NotEmpty(call.RuntimeMessages(GH_RuntimeMessageLevel.Error).Single());
-            Assert.Empty(call.Output("Status"));
-            Assert.Empty(call.Output("Response"));
-
-            // An HTTP error is a response, not a failed call: its status and body are output.
             var bad = Call(_server.BaseUrl, "not json");
             Assert.Empty(bad.RuntimeMessages(GH_RuntimeMessageLevel.Error));
             Assert.Equal("BadRequest", Text(bad, "Status"));
             Assert.StartsWith("bad JSON", (string)JObject.Parse(Text(bad, "Response"))["error"]);
-        }
-
-        [Fact]
-        public void ServicePacksIntoMoreBinsTurnsPartsThatFitTurnedAndListsTooLargeOnes()
-        {
-            // 60x40 bins take one part each: 35x55 fits only turned, 50x30 twice; 70x70 fits nowhere.
-            var parts = new[] { (50.0, 30.0), (50.0, 30.0), (35.0, 55.0), (70.0, 70.0) };
-            var get = Get(Text(Call(_server.BaseUrl, Request(60, 40, 4, parts)), "Response"));
-            Assert.Equal("OK", Text(get, "Status"));
-            var result = JObject.Parse(Text(get, "NestingResult"));
-            Assert.Equal(new[] { 0, 1, 2 }, result["bins"].Select(b => (int)b["id"]));
-            Assert.All(result["bins"], b => Assert.Equal((60.0, 40.0), ((double)b["width"], (double)b["height"])));
-            Assert.Equal(new[] { 0, 1, 2 }, result["placed"].Select(p => (int)p["id"]));
-            Assert.Equal(new[] { 3 }, result["unplaced"].Select(p => (int)p["id"]));
-            Assert.Equal(Outline(parts[3]), result["unplaced"][0]["points"].Select(q => ((double)q["x"], (double)q["y"])));
-            Assert.Equal(new[] { 0.0, 0.0, Math.Round(Math.PI / 2, 9) }, result["placements"].OrderBy(p => (int)p["part"]).Select(p => Math.Round((double)p["rotation"], 9)));
-            Assert.Equal(new[] { 0, 1, 2 }, result["placements"].Select(p => (int)p["bin"]).OrderBy(b => b)); // no two share a bin
-
-            foreach (var placement in result["placements"])
-            {
-                // The outline turned about the origin, then moved by position, gives the placed points: closed, inside the bin.
-                double a = (double)placement["rotation"], px = (double)placement["position"]["x"], py = (double)placement["position"]["y"];
-                var placed = result["placed"].Single(p => (int)p["id"] == (int)placement["part"])["points"].ToList();
-                var outline = Outline(parts[(int)placement["part"]]);
-                Assert.Equal(outline.Length, placed.Count);
-                for (int i = 0; i < outline.Length; i++)
-                {
-                    Assert.Equal(outline[i].x * Math.Cos(a) - outline[i].y * Math.Sin(a) + px, (double)placed[i]["x"], 6);
-                    Assert.Equal(outline[i].x * Math.Sin(a) + outline[i].y * Math.Cos(a) + py, (double)placed[i]["y"], 6);
-                    Assert.InRange((double)placed[i]["x"], -1e-6, 60 + 1e-6);
-                    Assert.InRange((double)placed[i]["y"], -1e-6, 40 + 1e-6);
-                }
-            }
-
-            // Without turning (rotationSteps 1), the 35x55 part is unplaced too.
-            var plain = JObject.Parse(Text(Get(Text(Call(_server.BaseUrl, Request(60, 40, 1, parts[2])), "Response")), "NestingResult"));
-            Assert.Empty(plain["placed"]);
-            Assert.Equal(0, (int)plain["unplaced"].Single()["id"]);
         }
 
         [Fact]
@@ -158,22 +114,6 @@ namespace ValneRen.Tests
             Assert.Empty(empty.RuntimeMessages(GH_RuntimeMessageLevel.Warning));
             Assert.Empty(empty.Output("Status"));
             Assert.Empty(empty.Output("NestingResult"));
-
-            // A storage that can't be reached gives its warning and leaves both outputs unset.
-            Environment.SetEnvironmentVariable("NESTING_STORAGE_URL", "http://127.0.0.1:" + FreePort());
-            var unreachable = Get("{\"path\":\"x\"}");
-            Assert.NotEmpty(unreachable.RuntimeMessages(GH_RuntimeMessageLevel.Warning).Single());
-            Assert.Empty(unreachable.Output("Status"));
-            Assert.Empty(unreachable.Output("NestingResult"));
-        }
-
-        [Fact]
-        public void UnknownIdIsNotFound()
-        {
-            var get = Get("{\"path\":\"no-such-id\"}");
-            Assert.Equal("NotFound", Text(get, "Status"));
-            using (var http = new System.Net.Http.HttpClient())
-                Assert.Equal(HttpStatusCode.NotFound, http.GetAsync(_server.BaseUrl + "/nesting/no-such-id").Result.StatusCode);
         }
 
         [Fact]

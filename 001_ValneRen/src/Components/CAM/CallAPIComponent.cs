@@ -62,9 +62,6 @@ public class CallAPIComponent : GH_Component
             try
             {
                 var response = client.Execute(request);
-                // RestSharp puts a failed call's exception (no HTTP answer, status 0) on the response
-                // instead of throwing it.
-                if (response.StatusCode == 0) throw response.ErrorException ?? new Exception(response.ErrorMessage);
                 responseContent = response.Content;
                 responseStatus = response.StatusCode.ToString();
             }

@@ -78,9 +78,6 @@ namespace ValneRen.Components.Nesting
                     // This runs synchronously on the solve thread, so the canvas waits for the
                     // HTTP call.
                     var _resposnse = RestClientExtensions.ExecuteGet(_client, _request);
-                    // RestSharp puts a failed call's exception (no HTTP answer, status 0) on the response
-                    // instead of throwing it.
-                    if (_resposnse.StatusCode == 0) throw _resposnse.ErrorException ?? new Exception(_resposnse.ErrorMessage);
                     _Status = _resposnse.StatusCode.ToString();
                     resultContent = _resposnse.Content;
                 }

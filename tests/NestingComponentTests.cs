@@ -42,10 +42,11 @@ namespace ValneRen.Tests
                 Near(Sorted(size.Item1, size.Item2), Sorted(Sizes(box)[0], Sizes(box)[1]));
             }
             // The aligned board lies with its faces on world planes: its box is the board itself.
-            Near(Sorted(18, 400, 600), Sorted(Sizes(board.GetBoundingBox(true))), 1e-6);
+            var boardBox = board.GetBoundingBox(true);
+            Near(Sorted(18, 400, 600), Sorted(Sizes(boardBox)), 1e-6);
             // A tilted board is laid on XY with its material above it; a flat one keeps its height.
-            var z = board.GetBoundingBox(true);
-            Near(new[] { tilt != 0 ? 0 : 300, tilt != 0 ? 18 : 318.0 }, new[] { z.Min.Z, z.Max.Z });
+            double bottom = tilt != 0 ? 0 : 300;
+            Near(new[] { bottom, bottom + 18 }, new[] { boardBox.Min.Z, boardBox.Max.Z });
         }
 
         [Fact]

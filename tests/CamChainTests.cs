@@ -33,7 +33,7 @@ namespace ValneRen.Tests
         [InlineData("v-bit-path-heigth", 0, "v-bit-path-heigth must be greater than 0")]
         [InlineData("Id", 0, null)]
         [InlineData("Price", 0, null)]
-        public void MillingConfig_OutOfRangeValueAddsItsErrorAndStillOutputs(string input, int value, string error)
+        public void MillingConfig_OutOfRangeValueAddsItsErrorAndNoConfig(string input, int value, string error)
         {
             var milling = Host.Create("MillingConfig");
             milling.SetInput("Id", 1);
@@ -41,7 +41,7 @@ namespace ValneRen.Tests
             milling.Solve();
 
             Assert.Equal(error == null ? new string[0] : new[] { error }, Host.Errors(milling));
-            Assert.Single(milling.Output("MillingConfig"));
+            Assert.Equal(error == null ? 1 : 0, milling.Output("MillingConfig").Count);
         }
 
         [Fact]

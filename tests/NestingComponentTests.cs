@@ -19,17 +19,23 @@ namespace ValneRen.Tests
         [InlineData(30, 0, 400, 600)] // tilted, box longer in Y: no swap
         [InlineData(30, 20, 600, 400)] // tilted, box longer in X: the directions swap
         [InlineData(0, 20, 600, 400)] // already flat: only turned about Z
+        [InlineData(0, -20, 600, 400)] // flat, turned the other way: the turn keeps its sign
         public void BuildNestingCurve_Align_LaysABoardFlatAndSquare(double tilt, double spin, double w, double d)
         {
-            var board = Tilt(Boards.Board(w, d, 18), tilt, spin, new Point3d(100, 50, 300));
+            var input = Tilt(Boards.Board(w, d, 18), tilt, spin, new Point3d(100, 50, 300));
+            var inputBox = input.GetBoundingBox(true);
             var second = Boards.Board(300, 200, 18, x: 40, y: 70);
             var c = Create("BuildNestingCurve");
-            c.SetInput("Geometries", board, null, second);
+            c.SetInput("Geometries", input, null, second);
             c.SetInput("Align", true);
             c.Solve();
 
-            var geometries = c.Output("NestingGeometries");
-            Assert.Equal(new object[] { board, second }, geometries);
+            var geometries = c.Output("NestingGeometries").Cast<Brep>().ToList();
+            Assert.Equal(2, geometries.Count);
+            var board = geometries[0];
+            // A copy is aligned: the input board stays where it was.
+            Assert.NotSame(input, board);
+            Near(Extent(inputBox), Extent(input.GetBoundingBox(true)));
             var curves = c.Output("NestingCurves").Cast<Curve>().ToList();
             Assert.Equal(2, curves.Count);
             foreach (var (curve, size) in curves.Zip(new[] { (w, d), (300.0, 200.0) }, (a, b) => (a, b)))
@@ -41,9 +47,10 @@ namespace ValneRen.Tests
                 var box = curve.GetBoundingBox(true);
                 Near(Sorted(size.Item1, size.Item2), Sorted(Sizes(box)[0], Sizes(box)[1]));
             }
-            // The aligned board lies with its faces on world planes: its box is the board itself.
+            // The aligned board lies with its faces on world planes, its short side along X: its box
+            // is the board itself.
             var boardBox = board.GetBoundingBox(true);
-            Near(Sorted(18, 400, 600), Sorted(Sizes(boardBox)), 1e-6);
+            Near(new[] { 400, 600, 18.0 }, Sizes(boardBox), 1e-6);
             // A tilted board is laid on XY with its material above it; a flat one keeps its height.
             double bottom = tilt != 0 ? 0 : 300;
             Near(new[] { bottom, bottom + 18 }, new[] { boardBox.Min.Z, boardBox.Max.Z });
@@ -76,14 +83,16 @@ namespace ValneRen.Tests
         public void NestingJson_GrowsEachOutlineBySpacingIntoOneBin()
         {
             var c = Create("NestingJson");
-            c.SetInput("NestingCurves", Rect(0, 0, 100, 50), Rect(300, 0, 100, 50, clockwise: true));
+            // The third, a crossed (bow-tie) outline, has no offset and is sent as it is.
+            c.SetInput("NestingCurves", Rect(0, 0, 100, 50), Rect(300, 0, 100, 50, clockwise: true), Loop(0, 0, 100, 100, 100, 0, 0, 100));
             c.Solve();
             var json = JObject.Parse((string)c.Output("NestingJson").Single());
 
             Assert.Equal(JToken.Parse("[{\"id\":0,\"width\":1820,\"height\":900}]"), json["bins"], JToken.EqualityComparer);
             Assert.Equal(JToken.Parse("{\"generations\":4,\"population\":16,\"rotationSteps\":1,\"spacing\":15.0,\"rectpack\":0}"), json["config"], JToken.EqualityComparer);
             var parts = json["parts"].ToList();
-            Assert.Equal(new[] { 0, 1 }, parts.Select(p => (int)p["id"]));
+            Assert.Equal(new[] { 0, 1, 2 }, parts.Select(p => (int)p["id"]));
+            Assert.Equal(new[] { 0, 100, 0, 100, 0.0 }, parts[2]["points"].Select(p => (double)p["y"]));
             foreach (var (part, x0) in parts.Zip(new[] { -15.0, 285.0 }, (p, x) => (p, x)))
             {
                 var xs = part["points"].Select(p => (double)p["x"]).ToList();
@@ -126,20 +135,25 @@ namespace ValneRen.Tests
         public void FastNesting_PacksBoardsOnSheets_AndLeavesTheLongOneOut()
         {
             var boards = FiveBoards();
+            var inputBoxes = boards.Select(b => Extent(b.GetBoundingBox(true))).ToList();
             var c = Create("FastNesting");
             c.SetInput("NestingGeometries", boards.Cast<object>().ToArray());
             c.SetInput("ShowId", true);
             c.Solve();
 
             Assert.Equal(new[] { "配置できないパーツがあります。" }, Warnings(c));
-            Assert.Same(boards[1], c.Output("UnNestedGeometries").Single());
+            // Copies are placed: every input board stays where it was.
+            for (int i = 0; i < boards.Length; i++) Near(inputBoxes[i], Extent(boards[i].GetBoundingBox(true)));
+            var unplaced = (Brep)c.Output("UnNestedGeometries").Single();
+            Near(Sizes(boards[1].GetBoundingBox(true)), Sizes(unplaced.GetBoundingBox(true)));
             var sheet = (Sheet)c.Output("Sheet").Single();
             Assert.Equal((0, 1820, 910), (sheet.id, sheet.xSize, sheet.ySize));
             Assert.Equal(new[] { 0, 2, 3, 4 }, c.OutputTree("ResultTree").Branch(new GH_Path(0)).Cast<int>().OrderBy(i => i));
             var tree = c.OutputTree("NestedGeometriesTree");
             Assert.Equal(new[] { 0, 2, 3, 4 }, tree.Paths.Select(p => p.Indices[0]));
-            Assert.All(tree.Paths, p => Assert.Same(boards[p.Indices[0]], tree.Branch(p).Single()));
-            AssertApartOnSheet(new[] { boards[0], boards[2], boards[3], boards[4] }, 0, 0);
+            var placed = tree.Paths.ToDictionary(p => p.Indices[0], p => (Brep)tree.Branch(p).Single());
+            Assert.All(placed, p => Near(Sizes(boards[p.Key].GetBoundingBox(true)), Sizes(p.Value.GetBoundingBox(true))));
+            AssertApartOnSheet(placed.Values.ToList(), 0, 0);
 
             // Every part becomes an element of its sheet, and the ids sit at the outlines' centroids.
             Assert.Equal(4, sheet.ToPathItem().Count);
@@ -147,7 +161,7 @@ namespace ValneRen.Tests
             Assert.Equal(new[] { "0", "2", "3", "4" }, dots.Select(d => d.Text).OrderBy(t => t));
             foreach (var dot in dots)
             {
-                var center = boards[int.Parse(dot.Text)].GetBoundingBox(true).Center;
+                var center = placed[int.Parse(dot.Text)].GetBoundingBox(true).Center;
                 Near(new[] { center.X, center.Y, 0 }, new[] { dot.Location.X, dot.Location.Y, dot.Location.Z });
             }
             Assert.Equal(new[] { "0" }, c.Output("SheetNumbers").Cast<TextEntity>().Select(t => t.RichText));
@@ -244,12 +258,15 @@ namespace ValneRen.Tests
 
             Assert.Equal(new[] { "配置できないパーツがあります。1" }, Warnings(c));
             Assert.Same(parts[2], c.Output("UnNestedGeometries").Single());
-            Assert.Equal(new object[] { parts[0], parts[1] }, c.Output("NestedGeometries"));
-            var b0 = parts[0].GetBoundingBox(true);
-            var b1 = parts[1].GetBoundingBox(true);
+            var nested = c.Output("NestedGeometries").Cast<Brep>().ToList();
+            Assert.Equal(2, nested.Count);
+            var b0 = nested[0].GetBoundingBox(true);
+            var b1 = nested[1].GetBoundingBox(true);
             Near(new[] { 20, 20, 320, 220.0 }, new[] { b0.Min.X, b0.Min.Y, b0.Max.X, b0.Max.Y });
             // Turned a quarter turn about the origin, then moved onto the second sheet at X 1100.
             Near(new[] { 1420, 20, 1520, 220.0 }, new[] { b1.Min.X, b1.Min.Y, b1.Max.X, b1.Max.Y });
+            // Copies are moved: the inputs stay at the origin.
+            Near(new[] { 0, 0, 0, 200, 100, 18.0 }, Extent(parts[1].GetBoundingBox(true)));
 
             // Sheets of 1000 x 500 plus the clearance on each side, side by side along X.
             var outlines = c.Output("SheetCurves").Cast<Curve>().Select(s => s.GetBoundingBox(true)).ToList();
@@ -257,13 +274,18 @@ namespace ValneRen.Tests
             var sheets = c.Output("Sheet").Cast<Sheet>().ToList();
             Assert.Equal(new[] { 1, 1 }, sheets.Select(s => s.ToPathItem().Count));
             var corners = sheets[0].GetScrews().Single().position;
-            Near(new[] { 6.5, 6.5, 1003.5, 3.25, 1003.5, 503.5, 6.5, 503.5 }, corners.SelectMany(p => new[] { p.x, p.y }).ToArray());
+            // Every corner screw is inset by half the 13 screw clearance in X and in Y.
+            Near(new[] { 6.5, 6.5, 1003.5, 6.5, 1003.5, 503.5, 6.5, 503.5 }, corners.SelectMany(p => new[] { p.x, p.y }).ToArray());
             var given = sheets[1].GetScrews().Single().position.Single();
             Near(new[] { 100, 100.0 }, new[] { given.x, given.y });
 
             var dots = c.Output("Ids").Cast<TextDot>().ToList();
             Assert.Equal(new[] { "0", "1" }, dots.Select(d => d.Text));
             Near(new[] { 170, 120, 1470, 120.0 }, new[] { dots[0].Location.X, dots[0].Location.Y, dots[1].Location.X, dots[1].Location.Y });
+
+            // A second solution places the parts the same.
+            c.Solve();
+            Near(Extent(b1), Extent(((Brep)c.Output("NestedGeometries")[1]).GetBoundingBox(true)));
         }
 
         [Fact]

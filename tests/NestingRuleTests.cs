@@ -1,11 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Grasshopper.Kernel.Data;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Rhino.Geometry;
 using ValneRen.Components.Nesting;
 using ValneRen.RectPack;
 using ValneRen.Tests.Helpers;
+using ValneRen.Types;
+using VelleNor.CAM.Models;
 using VelleNor.Engine;
 using Xunit;
 using static ValneRen.Tests.Helpers.Host;
@@ -69,7 +73,7 @@ namespace ValneRen.Tests
             c.Solve();
             Assert.Equal(rotate ? 1 : 0, c.Output("Sheet").Count);
             Assert.Equal(rotate ? 0 : 1, Warnings(c).Count);
-            var box = board.GetBoundingBox(true);
+            var box = ((Brep)(rotate ? c.OutputTree("NestedGeometriesTree").Branch(new GH_Path(0)).Single() : c.Output("UnNestedGeometries").Single())).GetBoundingBox(true);
             Near(new[] { w, d, 18 }, Sizes(box));
             if (rotate) Assert.True(box.Min.X >= 20 - 1e-6 && box.Min.Y >= 20 - 1e-6 && box.Max.X <= 1800 && box.Max.Y <= 890);
         }
@@ -112,6 +116,16 @@ namespace ValneRen.Tests
             Near(600 * 400, onXY.GetArea());
             var center = AreaMassProperties.Compute(onXY).Centroid;
             Near(new[] { 0, 0, 0.0 }, new[] { center.X, center.Y, center.Z });
+        }
+
+        [Fact]
+        public void NPathGoo_GivesACopyOfItsNestingPartsToANestingPartsTarget()
+        {
+            var parts = new NestingParts(new List<NestingBin> { new NestingBin(0, 1820, 900) }, new List<NestingPartItem>(), new NestingConfig(4, 16, 1, 15, 0));
+            NestingParts target = null;
+            Assert.True(new GH_NPath(parts).CastTo(ref target));
+            Assert.NotSame(parts, target);
+            Assert.Equal(JsonConvert.SerializeObject(parts), JsonConvert.SerializeObject(target));
         }
 
         public static IEnumerable<object[]> BadResults()

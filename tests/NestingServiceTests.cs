@@ -104,8 +104,8 @@ namespace ValneRen.Tests
         {
             var missing = Get("{\"id\":\"x\"}");
             Assert.Equal("Path not found in the JSON object.", missing.RuntimeMessages(GH_RuntimeMessageLevel.Warning).Single());
-            // With Get still true it then asks for the bare endpoint, which the storage doesn't have.
-            Assert.Equal("NotFound", Text(missing, "Status"));
+            // Without a path no request is made, even with Get true: no status.
+            Assert.Equal("", Text(missing, "Status"));
 
             var bad = Get("{not json");
             Assert.StartsWith("Error parsing or accessing JSON: ", bad.RuntimeMessages(GH_RuntimeMessageLevel.Warning).Single());

@@ -16,12 +16,12 @@ namespace ValneRen.Tests
     /// </summary>
     public class SaveWorldTests
     {
-        private const string WorldPath = "/Users/user/Downloads/world_gh.json";
+        private static readonly string WorldPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads", "world_gh.json");
         private const double Tilt = Math.PI / 6;
 
         public SaveWorldTests()
         {
-            // The component writes to a fixed path; the run creates its folder (a Mac user's Downloads).
+            // The component writes to the user's Downloads folder, which a user's machine has; the run creates it.
             Directory.CreateDirectory(Path.GetDirectoryName(WorldPath));
             File.Delete(WorldPath);
         }

@@ -33,6 +33,9 @@ namespace ValneRen.Tests.Helpers
         /// <summary>Sizes of a box, smallest first.</summary>
         public static double[] Sizes(BoundingBox b) => new[] { b.Max.X - b.Min.X, b.Max.Y - b.Min.Y, b.Max.Z - b.Min.Z };
 
+        /// <summary>Min X, Y, Z then max X, Y, Z.</summary>
+        public static double[] Extent(BoundingBox b) => new[] { b.Min.X, b.Min.Y, b.Min.Z, b.Max.X, b.Max.Y, b.Max.Z };
+
         public static double[] Sorted(params double[] v) => v.OrderBy(x => x).ToArray();
 
         public static void Near(double expected, double actual, double tol = 1e-6) =>

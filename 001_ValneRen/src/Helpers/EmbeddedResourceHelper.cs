@@ -32,14 +32,15 @@ namespace ValneRen.Helpers
                 throw new Exception($"Resource with name {name} not found");
             }
 
-            // The bitmap is built from a copy because a Bitmap needs its stream kept open for as
-            // long as the image lives.
-            using (var mStream = new MemoryStream())
+            // The bitmap is built from a copy, left open because a Bitmap needs its stream kept open
+            // for as long as the image lives; the resource stream itself is closed.
+            var mStream = new MemoryStream();
+            using (stream)
             {
                 stream.CopyTo(mStream);
-                mStream.Position = 0;
-                return new Bitmap(mStream);
             }
+            mStream.Position = 0;
+            return new Bitmap(mStream);
         }
     }
 }

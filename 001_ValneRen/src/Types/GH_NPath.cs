@@ -50,9 +50,8 @@ namespace ValneRen.Types
         public override bool CastTo<Q>(ref Q target)
         {
             target = default(Q);
-            // The type check tests against Path while the clone comes from NestingParts, so the
-            // cast depends on how those two types relate.
-            if (typeof(Q).IsAssignableFrom(typeof(Path)))
+            // The target receives a clone, so edits to it leave the wrapped NestingParts untouched.
+            if (typeof(Q).IsAssignableFrom(typeof(NestingParts)))
             {
                 target = (Q)(object)Value.Clone();
                 return true;

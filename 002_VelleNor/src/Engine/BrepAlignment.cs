@@ -47,12 +47,13 @@ namespace VelleNor.Engine
             Vector3d dirX;
             Vector3d dirY;
             // dirX and dirY come from the rotation that gave the smallest box. If that search
-            // fails they are both zero, and the parallel test below then passes.
+            // fails they are both zero, and the brep is left where it is.
             Box boundingBox = BrepAlignment.GetBoundingBox(brep, out dirX, out dirY);
+            if (dirX.IsZero) return;
             // If the box is longer in X than in Y, the short side is taken as the reference. dirY
             // is then the old dirX reversed (the new dirX turned 90° about the face normal), so the
             // pair stays perpendicular, in the face's plane and with the same normal.
-            if(boundingBox.X > boundingBox.Y)
+            if(boundingBox.X.Length > boundingBox.Y.Length)
             {
                 (dirX, dirY) = (dirY, -dirX);
             }
@@ -68,8 +69,10 @@ namespace VelleNor.Engine
                 // the centre point is needed, with no tilt.
                 Vector3d target = Vector3d.XAxis;
                 double rad = Vector3d.VectorAngle(dirX, target);
-                // The angle is measured from dirX to world X and then replaced by π minus it. For
-                // example, a 30° angle gives a 150° rotation.
+                // VectorAngle is unsigned, so a dirX below world X (negative Y) gets a negative
+                // angle. π minus the angle then turns dirX onto -X: 30° gives a 150° rotation,
+                // -30° a 210° one.
+                if (dirX.Y < 0) rad = -rad;
                 rad = Math.PI - rad;
                 dummyP = new Point3d(dummyP.X, dummyP.Y, 0);
                 Transform transformRotate = Transform.Rotation(rad, dummyP);

@@ -549,11 +549,11 @@ namespace Rhino.Geometry
         /// Offset of a closed planar curve in <paramref name="plane"/> (Clipper2 polygon offsetting).
         /// A positive distance grows a counter-clockwise curve and shrinks a clockwise one. Results
         /// are closed polylines at the curve's height above the plane with the input's winding;
-        /// nothing (an empty array) when the offset cannot be made.
+        /// null when the offset cannot be made, as RhinoCommon answers a failed offset.
         /// </summary>
         public Curve[] Offset(Plane plane, double distance, double tolerance, CurveOffsetCornerStyle cornerStyle)
         {
-            var none = new Curve[0];
+            Curve[] none = null;
             try
             {
                 if (!IsClosed || !plane.IsValid || !RhinoMath.IsValidDouble(distance)) return none;
@@ -598,7 +598,7 @@ namespace Rhino.Geometry
                     pts.Add(pts[0]);
                     outs.Add(new KeyValuePair<double, Curve>(Math.Abs(area), new PolylineCurve(pts)));
                 }
-                return outs.OrderByDescending(kv => kv.Key).Select(kv => kv.Value).ToArray();
+                return outs.Count == 0 ? none : outs.OrderByDescending(kv => kv.Key).Select(kv => kv.Value).ToArray();
             }
             catch (Exception)
             {

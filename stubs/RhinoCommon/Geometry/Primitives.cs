@@ -23,16 +23,16 @@ namespace Rhino.Geometry
 
         public double Max => Math.Max(_t0, _t1);
 
-        /// <summary>|T1 − T0|.</summary>
-        internal double Length => Math.Abs(_t1 - _t0);
+        /// <summary>T1 − T0, negative for a decreasing interval.</summary>
+        public double Length => _t1 - _t0;
 
         internal double Mid => 0.5 * (_t0 + _t1);
 
-        /// <summary>True when a is longer than b (the callers read "box.X > box.Y" as "longer in X than in Y").</summary>
-        public static bool operator >(Interval a, Interval b) => a.Length > b.Length;
+        /// <summary>True when a sorts after b, as RhinoCommon sorts intervals: by T0, then by T1.</summary>
+        public static bool operator >(Interval a, Interval b) => a._t0 > b._t0 || (a._t0 == b._t0 && a._t1 > b._t1);
 
-        /// <summary>True when a is shorter than b.</summary>
-        public static bool operator <(Interval a, Interval b) => a.Length < b.Length;
+        /// <summary>True when a sorts before b.</summary>
+        public static bool operator <(Interval a, Interval b) => b > a;
     }
 
     /// <summary>A straight segment From → To (value type).</summary>

@@ -33,6 +33,9 @@ namespace Rhino.Geometry
         public static Vector3d ZAxis => new Vector3d(0, 0, 1);
         public static Vector3d Zero => new Vector3d(0, 0, 0);
 
+        /// <summary>True when all three components are zero.</summary>
+        public bool IsZero => _x == 0 && _y == 0 && _z == 0;
+
         internal double Length => Math.Sqrt(_x * _x + _y * _y + _z * _z);
 
         internal double SquareLength => _x * _x + _y * _y + _z * _z;

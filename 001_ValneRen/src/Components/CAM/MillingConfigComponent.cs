@@ -55,28 +55,34 @@ namespace ValneRen.Components.CAM
             if (id < 0)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Id must be greater than 0");
+                return;
             }
-            // The checks only add error messages and never return, so a config is still built and
-            // output even when a value is out of range.
+            // Each check returns after its error, as the Sheet component does, so no config is built
+            // from an out-of-range value.
             if (price < 0)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Price must be greater than 0");
+                return;
             }
             if (xySpeed <= 0)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "XySpeed must be greater than 0");
+                return;
             }
             if (zSpeed <= 0)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "ZSpeed must be greater than 0");
+                return;
             }
             if (rotationSpeed <= 0)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "RotationSpeed must be greater than 0");
+                return;
             }
             if (vBitPathHeigth <= 0)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "v-bit-path-heigth must be greater than 0");
+                return;
             }
 
             var milling = new MillingConfig(id, price, xySpeed, zSpeed, rotationSpeed, vBitPathHeigth);

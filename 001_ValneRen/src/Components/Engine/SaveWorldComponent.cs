@@ -75,9 +75,9 @@ namespace ValneRen.Components.Engine
 
                 // 1.2. XY平面と合わせる
                 Plane basePlane;
-                // A brep with no planar face leaves bottomFace null; this call then throws, so
-                // such input is not skipped here.
-                if (!bottomFace.TryGetPlane(out basePlane)) continue;
+                // A brep with no planar face leaves bottomFace null and is skipped like one whose
+                // bottom face gives no plane.
+                if (bottomFace == null || !bottomFace.TryGetPlane(out basePlane)) continue;
 
                 // With the face domain normalized to [0,1], (0.5, 0.5) is the parameter-space
                 // middle of the face, used as the plane origin so the transform pivots about the
@@ -182,8 +182,8 @@ namespace ValneRen.Components.Engine
 
             } // foreach (var brep in breps)
 
-            // 保存
-            op.Save("/Users/user/Downloads/world_gh.json");
+            // 保存: world_gh.json in the Downloads folder of the user running Rhino
+            op.Save(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads", "world_gh.json"));
         }
 
         public override Guid ComponentGuid

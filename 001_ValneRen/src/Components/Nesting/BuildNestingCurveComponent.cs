@@ -62,7 +62,8 @@ namespace ValneRen.Components.Nesting
                 Brep _geo = geometry;
                 if (align)
                 {
-                    BrepAlignment _align = new BrepAlignment(geometry);
+                    // A copy is aligned, so the input Brep stays where it is.
+                    BrepAlignment _align = new BrepAlignment(geometry.DuplicateBrep());
                     _geo = _align.AlignBrep();
                 }
                 // The Brep is added to the geometry output before its curve is known, so a failed
@@ -209,7 +210,7 @@ namespace ValneRen.Components.Nesting
                 // Only the first offset result is used, and if the offset fails the un-offset
                 // polyline is returned.
                 Curve[] offsetCurveArr = polylineCurve.Offset(Plane.WorldXY, maxDeviation, 1, CurveOffsetCornerStyle.Sharp);
-                if (offsetCurveArr.Count() > 0)
+                if (offsetCurveArr != null && offsetCurveArr.Count() > 0)
                 {
                     polylineCurve = offsetCurveArr[0];
                 }

@@ -425,9 +425,9 @@ public class FastNestingComponent : GH_Component
 
                 if (alignedBreps.Count > partId)
                 {
-                    // This brep is moved in place by Transform and Translate below. A part placed
-                    // more than once would be moved again from where it already sits, and the
-                    // aligned input brep changes as well.
+                    // This brep, a copy of the input, is moved in place by Transform and Translate
+                    // below. A part placed more than once would be moved again from where it
+                    // already sits.
                     var breps = alignedBreps[partId];
 
                     // If divided part
@@ -521,11 +521,13 @@ public class FastNestingComponent : GH_Component
             if (geometry == null)
                 continue;
 
-            var targetBrep = geometry;
+            // A copy is aligned and placed, so the input Brep stays where it is and a second
+            // solution starts from it again.
+            var targetBrep = geometry.DuplicateBrep();
 
             if (alignGeometries)
             {
-                var alignment = new BrepAlignment(geometry);
+                var alignment = new BrepAlignment(targetBrep);
                 targetBrep = alignment.AlignBrep();
             }
 

@@ -53,8 +53,8 @@ namespace ValneRen.Components.Nesting
                 // Parse the JSON string and access the "path" key
                 if (JToken.Parse(_response) is JObject jsonObject && jsonObject.TryGetValue(_Path, out JToken _pathValue))
                 {
-                    // If "path" is missing or the JSON is invalid, _guid stays empty and a request
-                    // made with Get would target the bare endpoint.
+                    // If "path" is missing or the JSON is invalid, _guid stays empty and no request
+                    // is made, as with Get false.
                     _guid = _pathValue.ToString();
                 }
                 else
@@ -69,7 +69,7 @@ namespace ValneRen.Components.Nesting
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, $"Error parsing or accessing JSON: {ex.Message}");
             }
 
-            if (_Get)
+            if (_Get && _guid != "")
             {
                 var _client = new RestClient(_Url);
                 var _request = new RestRequest($"{_endPoint}/{_guid}", Method.Get);

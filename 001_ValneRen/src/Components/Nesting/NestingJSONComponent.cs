@@ -143,7 +143,7 @@ public class NestingJSONComponent : GH_Component
                 );
 
                 // When the offset gives nothing, the original curve is used without spacing.
-                if (offsetCurves.Length > 0)
+                if (offsetCurves != null && offsetCurves.Length > 0)
                 {
                     curveForOffset = offsetCurves[0];
                 }

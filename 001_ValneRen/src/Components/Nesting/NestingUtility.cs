@@ -39,7 +39,7 @@ namespace ValneRen.Components.Nesting
             return new List<Point3d>()
             {
                 new Point3d(startPoint.X + clearance, startPoint.Y + clearance, 0),
-                new Point3d(startPoint.X + width - clearance, startPoint.Y + clearance / 2, 0),
+                new Point3d(startPoint.X + width - clearance, startPoint.Y + clearance, 0),
                 new Point3d(startPoint.X + width - clearance, startPoint.Y + height - clearance, 0),
                 new Point3d(startPoint.X + clearance, startPoint.Y + height - clearance, 0),
             };
@@ -165,6 +165,9 @@ namespace ValneRen.Components.Nesting
 
             // Measuring the offset outline makes the spacing count toward the size limit.
             var offsetCrv = NestingUtility.OffsetCurve(ConvertBrepToCurve(b.DuplicateBrep()), spacing);
+            // A piece with no bottom outline can be neither measured nor packed, so it is left out.
+            if (offsetCrv == null)
+                return;
 
             BoundingBox bounds = offsetCrv.GetBoundingBox(false);
             double width = bounds.Max.X - bounds.Min.X;

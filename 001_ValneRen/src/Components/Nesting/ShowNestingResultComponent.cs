@@ -297,7 +297,9 @@ public class ShowNestingResultComponent : GH_Component
                         // message.
                         if (nestingGeometries.Count > partId)
                         {
-                            var part = nestingGeometries[partId];
+                            // A copy is moved, so the input Brep stays where it is and a second
+                            // solution, or a second placement of the same id, starts from it.
+                            var part = nestingGeometries[partId].DuplicateBrep();
 
                             // xy 平面で回転しているから、
                             // rotatedBrep.Rotate(angleInRadians, Vector3d.XAxis, Point3d.Origin) は要らない。
@@ -314,8 +316,6 @@ public class ShowNestingResultComponent : GH_Component
                                 0
                             );
 
-                            // The input Brep is changed in place, so running the solution again
-                            // applies the transform again on top of the last one.
                             part.Transform(rotationTransform);
                             part.Translate(translation);
 
@@ -456,7 +456,7 @@ public class ShowNestingResultComponent : GH_Component
     }
 
     /// <summary>
-    /// Corner points inset by the given clearance; the second point's Y uses half the clearance.
+    /// Corner points inset by the given clearance.
     /// </summary>
     public static List<Point3d> CreateScrewPoints(
         Point3d startPoint,
@@ -468,7 +468,7 @@ public class ShowNestingResultComponent : GH_Component
         List<Point3d> points =
         [
             new(startPoint.X + clearance, startPoint.Y + clearance, 0),
-            new(startPoint.X + width - clearance, startPoint.Y + clearance / 2, 0),
+            new(startPoint.X + width - clearance, startPoint.Y + clearance, 0),
             new(startPoint.X + width - clearance, startPoint.Y + height - clearance, 0),
             new(startPoint.X + clearance, startPoint.Y + height - clearance, 0),
         ];

@@ -294,9 +294,9 @@ namespace VelleNor.CAM.Elements
             foreach (Brep topSurface in joinTopSurfaces)
             {
                 Point3d centroid = AreaMassProperties.Compute(topSurface).Centroid;
-                // Depth is measured from the part's top and truncated to two decimals. For
+                // Depth is measured from the part's top and rounded to two decimals. For
                 // example, top 18.0 and centroid 5.6789 give 12.3211, which becomes 12.32.
-                double topHeight = Math.Truncate((box.Max.Z - centroid.Z) * 100.0) / 100.0;
+                double topHeight = Math.Round((box.Max.Z - centroid.Z) * 100.0) / 100.0;
                 topHeights.Add(topHeight);
             }
             return joinTopSurfaces;

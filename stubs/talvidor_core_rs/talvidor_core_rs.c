@@ -2,7 +2,7 @@
  * Stand-in for the native engine library talvidor_core_rs.
  *
  * The real engine cannot be had here. This plain C replacement exports every
- * function that the C# bindings in 002_VelleNor/src/CsBindgen/VelleNor.cs
+ * function that the C# bindings in VelleNor/src/CsBindgen/VelleNor.cs
  * import (Cdecl), with the same signatures and struct layouts. It was written
  * from those bindings and their only caller (SaveWorldComponent), nothing else.
  *

@@ -108,7 +108,7 @@ namespace VelleNor.Engine
         {
             global::CsBindgen.UnsafeNativeMethods.WorldOperator_SetPanelPosition(_instance, panelId, x, y, z);
         }
-        public void SetpanelRotation(uint panelId, double x, double y, double z)
+        public void SetPanelRotation(uint panelId, double x, double y, double z)
         {
             global::CsBindgen.UnsafeNativeMethods.WorldOperator_SetPanelRotation(_instance, panelId, x, y, z);
         }

@@ -59,7 +59,7 @@ namespace VelleNor.Engine
             }
 
             // Create plane for brep orientation
-            Point3d dummyP = BrepAlignment.GetFaceCenter(brep);
+            Point3d center = BrepAlignment.GetFaceCenter(brep);
             // Check if the plane is parallel to XY
 
             if (Math.Abs((dirX * Vector3d.ZAxis)) <= tol && Math.Abs((dirY * Vector3d.ZAxis)) <= tol)
@@ -74,21 +74,21 @@ namespace VelleNor.Engine
                 // -30° a 210° one.
                 if (dirX.Y < 0) rad = -rad;
                 rad = Math.PI - rad;
-                dummyP = new Point3d(dummyP.X, dummyP.Y, 0);
-                Transform transformRotate = Transform.Rotation(rad, dummyP);
+                center = new Point3d(center.X, center.Y, 0);
+                Transform transformRotate = Transform.Rotation(rad, center);
                 brep.Transform(transformRotate);
                 return;
             }
             // Otherwise the plane is mapped onto a world-XY plane placed straight below the centre
             // point, so X and Y are kept and only Z moves to 0.
-            Plane p = new Plane(dummyP, dirX, dirY);
+            Plane p = new Plane(center, dirX, dirY);
             // Create plane for XY plane
-            Point3d q = new Point3d(dummyP.X, dummyP.Y, 0);
+            Point3d q = new Point3d(center.X, center.Y, 0);
             // Create transformation
-            Transform transformProm = Transform.PlaneToPlane(p, new Plane(q, Vector3d.XAxis, Vector3d.YAxis));
+            Transform planeToXY = Transform.PlaneToPlane(p, new Plane(q, Vector3d.XAxis, Vector3d.YAxis));
 
             // Transform the brep
-            brep.Transform(transformProm);
+            brep.Transform(planeToXY);
         }
 
         /// <summary>
@@ -198,20 +198,20 @@ namespace VelleNor.Engine
                 {
                     // 実環境で検査したところ、
                     // 底面が上面より大きくなるときはAreaが同じになることがあり、この処理が必要だった。
-                    double sub = Math.Abs(srfs[0].GetArea()-srfs[1].GetArea());
+                    double areaDifference = Math.Abs(srfs[0].GetArea()-srfs[1].GetArea());
                     // The two largest faces are swapped only when their areas differ by less than
                     // 0.1 and the largest one sits higher. This way the lower face of a pair of
                     // matching sides is tried first.
-                    Brep reversedhead = srfs[0];
+                    Brep largestSurface = srfs[0];
                     Brep nextSurface = srfs[1];
-                    Point3d p1 = Rhino.Geometry.AreaMassProperties.Compute(reversedhead).Centroid;
+                    Point3d p1 = Rhino.Geometry.AreaMassProperties.Compute(largestSurface).Centroid;
                     Point3d p2 = Rhino.Geometry.AreaMassProperties.Compute(nextSurface).Centroid;
                     if (p1.Z > p2.Z)   // 高さ比較
                     {
-                        if (sub < 0.1)   // 同じ程度の面積 -> 高さが高い場合 nextSurfaceが表面
+                        if (areaDifference < 0.1)   // 同じ程度の面積 -> 高さが高い場合 nextSurfaceが表面
                         {
                             srfs[0] = nextSurface;
-                            srfs[1] = reversedhead;
+                            srfs[1] = largestSurface;
                         }
                     }
                 }
@@ -526,15 +526,15 @@ namespace VelleNor.Engine
             }
             // Get Surface
             BrepFace face = srf.Faces[0];
-            Point3d dummyP = face.GetBoundingBox(true).Center;
-            Vector3d dummyV = face.NormalAt(0.5, 0.5);
+            Point3d center = face.GetBoundingBox(true).Center;
+            Vector3d normal = face.NormalAt(0.5, 0.5);
             // The surface normal is turned so that it points into the part (on a reversed face it
             // already does). The plane's Z then points into the material, which ends above XY.
             if (!face.OrientationIsReversed) // 内向きだったら反転。
             {
-                dummyV *= -1;
+                normal *= -1;
             }
-            Plane p = new Plane(dummyP, dummyV);
+            Plane p = new Plane(center, normal);
 
             // Check if the plane is parallel to XY
             if (Math.Abs(p.XAxis * Vector3d.ZAxis) <= tol && Math.Abs(p.YAxis * Vector3d.ZAxis) <= tol)
@@ -544,10 +544,10 @@ namespace VelleNor.Engine
 
             Point3d q = Point3d.Origin;
 
-            Transform transformProm = Transform.PlaneToPlane(p, new Plane(q, Vector3d.XAxis, Vector3d.YAxis));
+            Transform planeToXY = Transform.PlaneToPlane(p, new Plane(q, Vector3d.XAxis, Vector3d.YAxis));
 
             // Transform the brep
-            brep.Transform(transformProm);
+            brep.Transform(planeToXY);
         }
 
         /// <summary>

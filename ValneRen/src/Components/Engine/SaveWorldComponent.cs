@@ -178,7 +178,7 @@ namespace ValneRen.Components.Engine
 
                 // 3.3. Talvidor パネルに配置を反映させる
                 op.SetPanelPosition(panelIndex, translation.X / UNIT, translation.Y / UNIT, translation.Z / UNIT);
-                op.SetpanelRotation(panelIndex, euler.X, euler.Y, euler.Z);
+                op.SetPanelRotation(panelIndex, euler.X, euler.Y, euler.Z);
 
             } // foreach (var brep in breps)
 

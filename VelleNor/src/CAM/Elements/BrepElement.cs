@@ -151,19 +151,19 @@ namespace VelleNor.CAM.Elements
                     continue;
                 }
 
-                List<PolylineCurve> orderPolylineCurves = GetPolylineCurvesFromBrep(topSurface, both: false, outside: true);
-                if (orderPolylineCurves.Count == 0)
+                List<PolylineCurve> outerPolylineCurves = GetPolylineCurvesFromBrep(topSurface, both: false, outside: true);
+                if (outerPolylineCurves.Count == 0)
                 {
                     continue;
                 }
 
-                PolylineCurve order = orderPolylineCurves[0];
+                PolylineCurve outer = outerPolylineCurves[0];
                 List<Coord2d> outerPath = new List<Coord2d>();
-                for (int j = 0; j < order.PointCount; j++)
+                for (int j = 0; j < outer.PointCount; j++)
                 {
-                    Point3d point = order.Point(j);
+                    Point3d point = outer.Point(j);
                     Coord2d coord = new Coord2d(point.X - origin.X, point.Y - origin.Y);
-                    if (j == 0 || point.DistanceTo(order.Point(0)) >= 0.1)
+                    if (j == 0 || point.DistanceTo(outer.Point(0)) >= 0.1)
                     {
                         outerPath.Add(coord);
                     }
@@ -277,11 +277,11 @@ namespace VelleNor.CAM.Elements
                 var isNotBottom = Math.Abs(box.Min.Z - faceBox.Center.Z) > 0.1;
                 // A normal whose |dot| with Z is above 0.5 (within 60° of the Z axis) marks a
                 // roughly horizontal face.
-                var isVertical = Math.Abs(Vector3d.Multiply(face.Surfaces[0].NormalAt(0.5, 0.5), Vector3d.ZAxis)) > 0.5;
+                var isHorizontal = Math.Abs(Vector3d.Multiply(face.Surfaces[0].NormalAt(0.5, 0.5), Vector3d.ZAxis)) > 0.5;
                 var isNotTop = Math.Abs(box.Max.Z - faceBox.Center.Z) > 0.1;
                 // Horizontal faces that are neither the top nor the bottom are taken as pocket
                 // floors.
-                if (isVertical && isNotTop && isNotBottom)
+                if (isHorizontal && isNotTop && isNotBottom)
                 {
                     topSurfaces.Add(face);
                 }

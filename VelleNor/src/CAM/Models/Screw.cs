@@ -1,4 +1,3 @@
-using VelleNor.CAM.Models;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 

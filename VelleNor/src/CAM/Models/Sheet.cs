@@ -35,7 +35,7 @@ namespace VelleNor.CAM.Models
         /// <summary>
         /// スクリューの配列
         /// </summary>
-        private readonly List<Screw> scerews = new List<Screw>();
+        private readonly List<Screw> screws = new List<Screw>();
 
         /// <summary>
         /// 掘り込みの配列
@@ -74,7 +74,7 @@ namespace VelleNor.CAM.Models
             // The copy shares the element, screw and digging lists with the source, so adding to
             // either sheet adds to both.
             elements = sheet.elements;
-            scerews = sheet.scerews;
+            screws = sheet.screws;
             digging = sheet.digging;
         }
 
@@ -131,7 +131,7 @@ namespace VelleNor.CAM.Models
             // The screw takes this sheet's id, so screws can still be told apart after CreatePath
             // merges all sheets into one list.
             screw.sheet = id;
-            scerews.Add(screw);
+            screws.Add(screw);
         }
 
         /// <summary>
@@ -142,7 +142,7 @@ namespace VelleNor.CAM.Models
         {
             // A new list is returned so callers cannot change the sheet's list, but the Screw
             // objects are shared.
-            return new List<Screw>(scerews);
+            return new List<Screw>(screws);
         }
 
         /// <summary>
@@ -159,11 +159,10 @@ namespace VelleNor.CAM.Models
             double[] start_point = new double[3];
             double font_size = 70.0;
             double font_angle = 0.0;
-            int _sheet = id;
             List<PathItem> paths = new List<PathItem>();
             foreach (IElement element in elements)
             {
-                PathItem path = new PathItem(name, label, num, start_point, font_size, font_angle, _sheet);
+                PathItem path = new PathItem(name, label, num, start_point, font_size, font_angle, id);
                 // If an element returns null, an empty list is used instead, so the output always
                 // holds arrays.
                 List<Coord2d> exPath = element.GetOuterPath(position) ?? new List<Coord2d>();

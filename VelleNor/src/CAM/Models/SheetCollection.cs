@@ -103,13 +103,9 @@ namespace VelleNor.CAM.Models
                 pathItems.AddRange(sheetPathItems);
                 screws.AddRange(sheet.GetScrews());
             }
-            List<Bin> _bins = bins;
-            MillingConfig _millingCof = millingConfig;
-            double _thickness = thickness;
-            Finish _finish = finish;
             // nesting and screw are always false from here. bins, the config and finish are passed
             // by reference.
-            return new Path(pathItems, _bins, _millingCof, _thickness, screws, _finish, false, false);
+            return new Path(pathItems, bins, millingConfig, thickness, screws, finish, false, false);
         }
     }
 }

@@ -1,12 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.Net;
-using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
-using VelleNor.CAM.Models;
-using Newtonsoft.Json;
-using Rhino.Geometry;
 
 namespace VelleNor.CAM.Senders
 {
@@ -49,7 +45,6 @@ namespace VelleNor.CAM.Senders
 
                 // コマンドライン出力
                 Rhino.RhinoApp.WriteLine("Emarfにデータを送信しています...");
-                string version = Assembly.GetExecutingAssembly().GetCustomAttribute<AssemblyTitleAttribute>().Title;
                 string url = GetTalvidorUrl();
 
                 

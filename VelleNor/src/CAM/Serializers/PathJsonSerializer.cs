@@ -15,9 +15,7 @@ namespace VelleNor.CAM.Serializers
         /// </summary>
         public string Serialize(Object data)
         {
-            var jsonString = JsonConvert.SerializeObject(data, Formatting.Indented);
-
-            return jsonString;
+            return JsonConvert.SerializeObject(data, Formatting.Indented);
         }
     }
 }

@@ -43,13 +43,13 @@ namespace ValneRen.Components.CAM
             var xySpeed = 0;
             var zSpeed = 0;
             var rotationSpeed = 0;
-            var vBitPathHeigth = 0;
+            var vBitPathHeight = 0;
             DA.GetData("Id", ref id);
             DA.GetData("Price", ref price);
             DA.GetData("XySpeed", ref xySpeed);
             DA.GetData("ZSpeed", ref zSpeed);
             DA.GetData("RotationSpeed", ref rotationSpeed);
-            DA.GetData("v-bit-path-heigth", ref vBitPathHeigth);
+            DA.GetData("v-bit-path-heigth", ref vBitPathHeight);
 
             // Id and price may be zero; the speeds and the height must be strictly positive.
             if (id < 0)
@@ -79,13 +79,13 @@ namespace ValneRen.Components.CAM
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "RotationSpeed must be greater than 0");
                 return;
             }
-            if (vBitPathHeigth <= 0)
+            if (vBitPathHeight <= 0)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "v-bit-path-heigth must be greater than 0");
                 return;
             }
 
-            var milling = new MillingConfig(id, price, xySpeed, zSpeed, rotationSpeed, vBitPathHeigth);
+            var milling = new MillingConfig(id, price, xySpeed, zSpeed, rotationSpeed, vBitPathHeight);
             DA.SetData("MillingConfig", milling);
         }
 

@@ -110,7 +110,7 @@ namespace ValneRen.Components.Engine
                 // the top of the box (more than 0.01 below bbox.Max.Z) are pocket floors, with
                 // depth measured down from the top. A face 12 below the top gives depth 12,
                 // written as 0.12 after dividing by UNIT.
-                var wallFaces = brep.Faces
+                var pocketFaces = brep.Faces
                          .Where(face => Math.Abs(face.NormalAt(0.5, 0.5) * Vector3d.ZAxis) > 0.999)
                          .Where(face => face != bottomFace)
                          .Where(face => Math.Abs(bbox.Max.Z - face.PointAt(0.5, 0.5).Z) > 0.01)
@@ -144,7 +144,7 @@ namespace ValneRen.Components.Engine
                     op.RegistPolylineToPanel(panelIndex, poly2Index);
                     op.SetLineType_Hole(panelIndex, poly2Index);
                 }
-                foreach (var (curve, depth) in wallFaces)
+                foreach (var (curve, depth) in pocketFaces)
                 {
                     double[] xys2 = curve.ToPolyline(pointTolerance, angleTolerance, 0.1, 10000).ToPolyline()
                                         .SelectMany(pt => new double[] { pt.X / UNIT, pt.Y / UNIT })

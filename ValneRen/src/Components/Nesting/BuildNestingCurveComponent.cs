@@ -38,7 +38,7 @@ namespace ValneRen.Components.Nesting
             // These defaults match the registered ones and are kept when an optional input is left
             // unconnected.
             int maxSegments = 20;
-            bool offsetCRv = false;
+            bool offsetCurve = false;
             bool align = false;
             bool useBBox = true;
             List<Brep> _brp = new List<Brep>();
@@ -48,7 +48,7 @@ namespace ValneRen.Components.Nesting
             //InPut
             DA.GetDataList("Geometries", _brp);
             DA.GetData("MaxSegments", ref maxSegments);
-            DA.GetData("Offset", ref offsetCRv);
+            DA.GetData("Offset", ref offsetCurve);
             DA.GetData("Align", ref align);
             DA.GetData("UseBBox", ref useBBox);
 
@@ -81,13 +81,13 @@ namespace ValneRen.Components.Nesting
                         continue;
                     }
 
-                    List<Curve> curveList_1 = BrepAlignment.GetCurvesFromBrep(bottom, false, true);
-                    if (curveList_1.Count == 0)
+                    List<Curve> outlines = BrepAlignment.GetCurvesFromBrep(bottom, false, true);
+                    if (outlines.Count == 0)
                     {
                         _crvs.Add(null);
                         continue;
                     }
-                    curve = curveList_1[0];
+                    curve = outlines[0];
                 }
 
                 // A face-less Brep with exactly one edge, such as a wrapped curve, uses that edge
@@ -132,7 +132,7 @@ namespace ValneRen.Components.Nesting
                     }
                     else
                     {
-                        _crvs.Add(this.RebuildCurve(curve_nb, maxSegments, offsetCRv));
+                        _crvs.Add(this.RebuildCurve(curve_nb, maxSegments, offsetCurve));
                     }
                 }
                 else if (curve is PolyCurve _polyCrv)
@@ -157,13 +157,13 @@ namespace ValneRen.Components.Nesting
                     }
                     else
                     {
-                        Curve _rebPolCrv = RebuildCurve(curve, maxSegments, offsetCRv);
+                        Curve _rebPolCrv = RebuildCurve(curve, maxSegments, offsetCurve);
                         _crvs.Add(_rebPolCrv);
                     }
                 }
                 else
                 {
-                    _crvs.Add(this.RebuildCurve(curve, maxSegments, offsetCRv));
+                    _crvs.Add(this.RebuildCurve(curve, maxSegments, offsetCurve));
                 }
             }
 
@@ -195,8 +195,7 @@ namespace ValneRen.Components.Nesting
             }
             Curve polylineCurve = new PolylineCurve(_newPoints);
 
-            // The single & still evaluates both sides, but curve cannot be null at this point.
-            if (curve != null & offsetCurve)
+            if (curve != null && offsetCurve)
             {
                 if (!polylineCurve.IsClosed && polylineCurve.IsClosable(0.0001))
                     polylineCurve.MakeClosed(0.0001);

@@ -209,28 +209,28 @@ public class FastNestingComponent : GH_Component
         rows = Math.Max(rows, 1);
 
         var partCurves = new List<Curve>();
-        var overdetPartCurves = new List<Curve>();
+        var offsetPartCurves = new List<Curve>();
         var alignedBreps = new List<Brep>();
 
         var subDividedParts = new Dictionary<string, Brep>();
 
-        PrepareNestingGeometries(nestingGeometries, alignGeometries, spacing, ref alignedBreps, ref partCurves, ref overdetPartCurves);
+        PrepareNestingGeometries(nestingGeometries, alignGeometries, spacing, ref alignedBreps, ref partCurves, ref offsetPartCurves);
 
         // The bin is the sheet shrunk by the clearance on every side, so packed positions are
         // relative to the inner corner; e.g. 1820 x 910 with clearance 5 packs into 1810 x 900.
         var bin = new RectBin(0, binWidth - 2.0 * sheetClearance, binHeight - 2.0 * sheetClearance);
 
         var parts = new List<RectPart>();
-        // The part id is the index into alignedBreps and overdetPartCurves, which stay aligned
+        // The part id is the index into alignedBreps and offsetPartCurves, which stay aligned
         // because PrepareNestingGeometries adds a null curve rather than skipping; null curves are
         // left out of packing but still keep their index.
-        for (var i = 0; i < overdetPartCurves.Count; i++)
+        for (var i = 0; i < offsetPartCurves.Count; i++)
         {
-            var overdetCurve = overdetPartCurves[i];
-            if (overdetCurve == null)
+            var offsetCurve = offsetPartCurves[i];
+            if (offsetCurve == null)
                 continue;
 
-            parts.Add(new RectPart(i, overdetCurve, 0));
+            parts.Add(new RectPart(i, offsetCurve, 0));
         }
 
         var bins = new List<RectBin> { bin };
@@ -307,8 +307,8 @@ public class FastNestingComponent : GH_Component
 
         var sheets = new List<Sheet>();
         var sheetCurves = new List<Curve>();
-        var nestedSheetCurves = new List<GeometryBase>();
-        var unNestedSheetCurves = new List<GeometryBase>();
+        var nestedGeometries = new List<GeometryBase>();
+        var unNestedGeometries = new List<GeometryBase>();
         var idDots = new List<TextDot>();
         var sheetNos = new List<TextEntity>();
 
@@ -322,7 +322,7 @@ public class FastNestingComponent : GH_Component
             // Guards against a part id outside alignedBreps, which would throw.
             if (part < alignedBreps.Count)
             {
-                unNestedSheetCurves.Add(alignedBreps[part]);
+                unNestedGeometries.Add(alignedBreps[part]);
             }
         }
 
@@ -387,12 +387,12 @@ public class FastNestingComponent : GH_Component
 
             // The inner size is recomputed here and the clearance added back for outlines and
             // screws, so the drawn sheet is the full binWidth x binHeight.
-            var binHeight2 = binHeight - 2.0 * sheetClearance;
-            var binWidth2 = binWidth - 2.0 * sheetClearance;
+            var innerBinHeight = binHeight - 2.0 * sheetClearance;
+            var innerBinWidth = binWidth - 2.0 * sheetClearance;
 
             // output sheet Curve
-            var rectCurve = NestingUtility.CreateRectangleCurve(placedLocation, binWidth2 + 2.0 * sheetClearance,
-                binHeight2 + 2.0 * sheetClearance);
+            var rectCurve = NestingUtility.CreateRectangleCurve(placedLocation, innerBinWidth + 2.0 * sheetClearance,
+                innerBinHeight + 2.0 * sheetClearance);
 
             sheetCurves.Add(rectCurve);
 
@@ -410,7 +410,7 @@ public class FastNestingComponent : GH_Component
             // Half the screw allowance (6.5) is passed as the screw inset from the sheet edge. The
             // points are built from the origin: screws, like element paths, are sheet-local.
             var screw = new Screw(NestingUtility
-                .CreateScrewPoints(Point3d.Origin, screwAllowance / 2, binWidth2 + 2.0 * sheetClearance, binHeight2 + 2.0 * sheetClearance)
+                .CreateScrewPoints(Point3d.Origin, screwAllowance / 2, innerBinWidth + 2.0 * sheetClearance, innerBinHeight + 2.0 * sheetClearance)
                 .Select(s => new Coord2d(s.X, s.Y)).ToList());
 
             var sheet = new Sheet(pair.Key, rectCurve.ToNurbsCurve());
@@ -428,7 +428,7 @@ public class FastNestingComponent : GH_Component
                     // This brep, a copy of the input, is moved in place by Transform and Translate
                     // below. A part placed more than once would be moved again from where it
                     // already sits.
-                    var breps = alignedBreps[partId];
+                    var brep = alignedBreps[partId];
 
                     // If divided part
                     if (subId > 0)
@@ -436,7 +436,7 @@ public class FastNestingComponent : GH_Component
                         var subKey = partId + "-" + subId;
                         if (subDividedParts.ContainsKey(subKey))
                         {
-                            breps = subDividedParts[subKey];
+                            brep = subDividedParts[subKey];
                         }
 
                         partIdText = subKey;
@@ -455,23 +455,23 @@ public class FastNestingComponent : GH_Component
                         location.Position.y + placedLocation.Y + sheetClearance,
                             0);
 
-                    breps.Transform(xForm);
-                    breps.Translate(vec);
+                    brep.Transform(xForm);
+                    brep.Translate(vec);
 
-                    var element = new BrepElement(breps);
+                    var element = new BrepElement(brep);
 
                     sheet.AddElement(element);
-                    nestedSheetCurves.Add(breps);
+                    nestedGeometries.Add(brep);
 
                     var path = new GH_Path(partId);
-                    nestingGeometriesTree.Add(breps, path);
+                    nestingGeometriesTree.Add(brep, path);
 
                     if(showPartIds)
                     {
-                        var annotationCurve = VelleNor.Engine.BrepAlignment.GetBottomSurface(breps);
-                        if (annotationCurve != null)
+                        var bottomSurface = VelleNor.Engine.BrepAlignment.GetBottomSurface(brep);
+                        if (bottomSurface != null)
                         {
-                            var curves = VelleNor.Engine.BrepAlignment.GetCurvesFromBrep(annotationCurve, false, true);
+                            var curves = VelleNor.Engine.BrepAlignment.GetCurvesFromBrep(bottomSurface, false, true);
 
                             // Only the first curve from the bottom face is used for the label
                             // centroid; a null result just skips the label.
@@ -492,7 +492,7 @@ public class FastNestingComponent : GH_Component
             // The next sheet in the row starts after the inner width plus edgeOffset. The
             // clearance is left out of this step, while the outline is drawn at full width, so the
             // gap between outlines is edgeOffset minus twice the clearance.
-            placedLocation.X = placedLocation.X + binWidth2 + edgeOffset;
+            placedLocation.X = placedLocation.X + innerBinWidth + edgeOffset;
         }
         DA.SetDataList("Sheet", sheets);
         DA.SetDataList("SheetCurves", sheetCurves);
@@ -500,7 +500,7 @@ public class FastNestingComponent : GH_Component
         // Tree outputs are set by index: 2 is NestedGeometriesTree and 4 is ResultTree, which must
         // match the order in RegisterOutputParams.
         DA.SetDataTree(2, nestingGeometriesTree);
-        DA.SetDataList("UnNestedGeometries", unNestedSheetCurves);
+        DA.SetDataList("UnNestedGeometries", unNestedGeometries);
         DA.SetDataTree(4, resultTree);
         DA.SetDataList("SheetNumbers", sheetNos);
         DA.SetDataList("Ids", idDots);
@@ -512,7 +512,7 @@ public class FastNestingComponent : GH_Component
     /// input positions.
     /// </summary>
     private void PrepareNestingGeometries(List<Brep> geometries, bool alignGeometries, double spacing,
-        ref List<Brep> alignedBreps, ref List<Curve> partCurves, ref List<Curve> offsetedPartCurves)
+        ref List<Brep> alignedBreps, ref List<Curve> partCurves, ref List<Curve> offsetPartCurves)
     {
         // Convert Breps To Curves
         for (var i = 0; i < geometries.Count; i++)
@@ -539,7 +539,7 @@ public class FastNestingComponent : GH_Component
             {
                 // A null placeholder keeps the curve lists the same length as alignedBreps.
                 partCurves.Add(null);
-                offsetedPartCurves.Add(null);
+                offsetPartCurves.Add(null);
                 continue;
             }
 
@@ -550,11 +550,11 @@ public class FastNestingComponent : GH_Component
             if (spacing > 0)
             {
                 var offsetCurve = NestingUtility.OffsetCurve(curve, spacing);
-                offsetedPartCurves.Add(offsetCurve);
+                offsetPartCurves.Add(offsetCurve);
             }
             else
             {
-                offsetedPartCurves.Add(curve);
+                offsetPartCurves.Add(curve);
             }
         }
     }

@@ -77,9 +77,9 @@ namespace ValneRen.Components.Nesting
                 {
                     // This runs synchronously on the solve thread, so the canvas waits for the
                     // HTTP call.
-                    var _resposnse = RestClientExtensions.ExecuteGet(_client, _request);
-                    _Status = _resposnse.StatusCode.ToString();
-                    resultContent = _resposnse.Content;
+                    var _resultResponse = RestClientExtensions.ExecuteGet(_client, _request);
+                    _Status = _resultResponse.StatusCode.ToString();
+                    resultContent = _resultResponse.Content;
                 }
                 catch (Exception ex)
                 {

@@ -187,8 +187,8 @@ public class NestingJSONComponent : GH_Component
 
             // The part id is the index in the input list; the result component uses it to find the
             // matching geometry.
-            var nestintParItem = new NestingPartItem(i, coordPoints);
-            nestingPartItems.Add(nestintParItem);
+            var nestingPartItem = new NestingPartItem(i, coordPoints);
+            nestingPartItems.Add(nestingPartItem);
         }
 
         // A single bin with id 0 is sent.

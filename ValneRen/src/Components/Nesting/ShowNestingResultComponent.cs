@@ -176,7 +176,6 @@ public class ShowNestingResultComponent : GH_Component
 
         var binsDict = new Dictionary<int, List<PartPosition>>();
 
-        // Step 1: Populate the dictionary using the binPlacements list
         if (placedParts == null)
         {
             AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "'placed' is null.");

@@ -53,7 +53,7 @@ namespace ValneRen.Types
             // The target receives a clone, so edits to it leave the wrapped Path untouched.
             if (typeof(Q).IsAssignableFrom(typeof(Path)))
             {
-                target = (Q)(object)Value.Clone();
+                target = (Q)Value.Clone();
                 return true;
             }
             return base.CastTo(ref target);

@@ -67,11 +67,10 @@ namespace ValneRen.Types
         public override bool CastTo<Q>(ref Q target)
         {
             target = default(Q);
-            // The clone relies on every IElement implementation also implementing ICloneable,
-            // otherwise the cast throws.
+            // IElement is ICloneable, so every element hands out a clone.
             if (typeof(Q).IsAssignableFrom(typeof(IElement)))
             {
-                target = (Q)((ICloneable)Value).Clone();
+                target = (Q)Value.Clone();
                 return true;
             }
             return base.CastTo(ref target);
@@ -82,7 +81,7 @@ namespace ValneRen.Types
         /// </summary>
         public override IGH_Goo Duplicate()
         {
-            return new GH_Element(((ICloneable)Value).Clone() as IElement);
+            return new GH_Element(Value.Clone() as IElement);
         }
 
         public override string ToString()

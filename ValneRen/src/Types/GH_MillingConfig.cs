@@ -53,7 +53,7 @@ namespace ValneRen.Types
             // hands out a clone.
             if (typeof(Q).IsAssignableFrom(typeof(MillingConfig)))
             {
-                target = (Q)(object)Value.Clone();
+                target = (Q)Value.Clone();
                 return true;
             }
             return base.CastTo(ref target);

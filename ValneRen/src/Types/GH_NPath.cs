@@ -53,7 +53,7 @@ namespace ValneRen.Types
             // The target receives a clone, so edits to it leave the wrapped NestingParts untouched.
             if (typeof(Q).IsAssignableFrom(typeof(NestingParts)))
             {
-                target = (Q)(object)Value.Clone();
+                target = (Q)Value.Clone();
                 return true;
             }
             return base.CastTo(ref target);

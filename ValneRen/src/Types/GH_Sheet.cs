@@ -52,7 +52,7 @@ namespace ValneRen.Types
             // Any requested type that Sheet is assignable to gets a cloned Sheet.
             if (typeof(Q).IsAssignableFrom(typeof(Sheet)))
             {
-                target = (Q)(object)Value.Clone();
+                target = (Q)Value.Clone();
                 return true;
             }
             return base.CastTo(ref target);

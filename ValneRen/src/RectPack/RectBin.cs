@@ -43,14 +43,11 @@ namespace ValneRen.RectPack
         /// </summary>
         public bool TryAddToBin(RectPart _part, ref List<Placement> allPlacements, bool rotateParts)
         {
-            int iterations = 0;
             RectPart part = _part;
             bool rotated = false;
 
             do
             {
-                iterations++;
-
                 int best1 = int.MaxValue;
                 int best2 = int.MaxValue;
                 double bestX = double.MaxValue;

@@ -9,6 +9,7 @@ using Xunit;
 
 namespace ValneRen.Tests
 {
+    [Collection("Console")]
     public class CamJsonTests : IDisposable
     {
         private readonly string dir = Directory.CreateDirectory(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "camjson-" + Guid.NewGuid())).FullName;

@@ -1,6 +1,7 @@
 // Issue #5: TalvidorSend serves the job's JSON to the web app on http://localhost:8002/ (next port up
 // to 8005 when the listener can't start). Each server lives 15 s, so every test that needs the ports
-// first waits until 8002-8005 refuse connections; all of them share one collection.
+// first waits until 8002-8005 refuse connections; all of them share one collection, with the
+// BoardJob test, since both read what is printed to the process-wide console.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -21,7 +22,7 @@ using Xunit;
 
 namespace ValneRen.Tests
 {
-    [Collection("Ports8002")]
+    [Collection("Console")]
     public class TalvidorSendTests
     {
         private const string WebApp = "https://my.talvidor.example";
